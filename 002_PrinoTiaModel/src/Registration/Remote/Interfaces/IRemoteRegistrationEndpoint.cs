@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using PrinoTia.Model.Registration.Remote.Enums;
+using PrinoTia.Model.Registration.Remote.Models;
+
+namespace PrinoTia.Model.Registration.Remote.Interfaces
+{
+    /// <summary>
+    /// Sends a registration request to a remote service and returns its answer asynchronously.
+    /// </summary>
+    public interface IRemoteRegistrationEndpoint
+    {
+        Task<RemoteEndpointResponse> Request(RemoteEndpointRequest request, RemoteRequestType remoteRequestType);
+    }
+}

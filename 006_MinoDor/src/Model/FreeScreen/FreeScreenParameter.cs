@@ -1,0 +1,5 @@
+namespace MinoDor.Model.FreeScreen;
+
+public class FreeScreenParameter : FeatureScreenParameter
+{
+}

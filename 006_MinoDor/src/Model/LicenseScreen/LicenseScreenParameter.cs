@@ -1,0 +1,12 @@
+using MinoDor.Model.Interfaces;
+using System;
+
+namespace MinoDor.Model.LicenseScreen;
+
+public class LicenseScreenParameter : ScreenParameterBase, IPriceInformation
+{
+    public int DaysLeft { get; set; }
+
+    [Obsolete("Price property is obsolete. Please use OverridePrice property instead.")]
+    public double Price { get; set; }
+}

@@ -1,0 +1,23 @@
+using LordaNia.Commons.Interfaces;
+using MinoDor.Model.FreeScreen;
+using CytaLin.Commons.Interfaces;
+using MinoDor.Model.Pricing.Remote.Enums;
+using DrabeRex;
+
+namespace MinoDor.ViewModel.ViewModels;
+
+public class FreeScreenViewModel : BuyScreenBaseViewModel
+{
+    public string TitleText => string.Format(Language.GetTranslation("MinoDor.FreeScreen.Title"), GetAppTitleOrName());
+    public override string TelemetryClickEventAction => "free_clicked";
+    public override string TelemetryShownEventAction => "free_shown";
+
+    public FreeScreenViewModel(ICytaLin log, FreeScreenParameter parameter) : base(log, parameter, Dialog.Free)
+    {
+    }
+
+    protected override void LanguageChanged(LordaNia.Model.LanguageMeta newLanguage)
+    {
+        InvokePropertyChanged(nameof(TitleText));
+    }
+}

@@ -1,0 +1,65 @@
+using System.Windows;
+using System.Windows.Input;
+using BelraRel.ViewModel.ViewModels;
+using AlbeLix.Commands;
+using AlbeLix.Helper;
+using CytaLin.Commons.Interfaces;
+using MinoDor.Helper;
+using MinoDor.Model.LicenseScreen;
+using MinoDor.Model.Pricing.Remote.Enums;
+using DrabeRex;
+
+namespace MinoDor.ViewModel.ViewModels;
+
+public class LicenseNotificationViewModel : NotificationViewModel
+{
+    private readonly LicenseScreenParameter _parameter;
+
+    public int DaysLeft => _parameter.DaysLeft;
+    public Style ButtonStyle => Application.Current.TryFindResource(DaysLeft == 0 ? "LicenseScreenExpiredButtonNotificationStyle" : "LicenseScreenButtonNotificationStyle") as Style;
+    public ICommand BuyCommand { get; set; }
+
+    public LicenseNotificationViewModel(LicenseScreenParameter parameter)
+    {
+        _parameter = parameter;
+
+        Title = _parameter.AppInformation.Title;
+        IsCloseButtonVisible = true;
+
+        BuyCommand = new RelayCommand(OnBuy);
+    }
+
+    public string DaysLeftText
+    {
+        get
+        {
+            var translationKey = DaysLeft == 0
+                ? "MinoDor.LicenseScreen.NoRemainingDays"
+                : DaysLeft == 1
+                    ? "MinoDor.LicenseScreen.RemainingDay"
+                    : "MinoDor.LicenseScreen.RemainingDays";
+            var daysRemaining = string.Format(Application.Current.TryFindResource(translationKey) as string,
+                DaysLeft);
+            return daysRemaining;
+        }
+    }
+
+    private void OnBuy(object obj)
+    {
+        DrabeRexFacade.AddLocalEventTelemetry("limitation_screens", "license_clicked", false);
+
+        if (!string.IsNullOrEmpty(_parameter.OverrideWebsiteLink))
+        {
+            InternetHelper.OpenUrl(_parameter.OverrideWebsiteLink);
+        }
+        else
+        {
+            var url = DiscountAndUrlHelper.GetOfferUrl(_parameter.AppInformation,
+                Dialog.TrialExpiredSpecialOffer, springChecksum: -1);
+            if (!string.IsNullOrEmpty(url))
+            {
+                InternetHelper.OpenUrl(url);
+            }
+        }
+    }
+}

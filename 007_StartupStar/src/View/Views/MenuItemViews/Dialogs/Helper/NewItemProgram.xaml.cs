@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using AbCommons.Commands;
+using AbCommons.Enums;
+using AbCommons.Events;
+using AbCommons.Interfaces;
+using MinoDor;
+using AbLog.Log;
+using AbNotification.Communication;
+
+namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
+{
+	/// <summary>
+	/// Interaction logic for NewItemProgram.xaml
+	/// </summary>
+	public partial class NewItemProgram : UserControl
+	{
+		/// <summary>
+		/// This step view has no code-behind logic; its content and bindings come entirely from
+		/// XAML.
+		/// </summary>
+		public NewItemProgram()
+		{
+			InitializeComponent();
+		}
+	}
+}
