@@ -1,7 +1,7 @@
-using AlbeLix.Helper;
+using AbCommons.Helper;
 using LordaNia.Helper;
 using LordaNia.Model;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,7 +33,7 @@ namespace LordaNia
         /// each name may appear only once; a repeated name throws ArgumentException.
         /// </summary>
         private readonly Dictionary<string, AssemblyLanguage> _assemblyLanguages = new Dictionary<string, AssemblyLanguage>();
-        private readonly ICytaLin _logger;
+        private readonly IAbLog _logger;
 
         #region Events
 
@@ -84,7 +84,7 @@ namespace LordaNia
         /// <summary>
         /// Class constructor.
         /// </summary>
-        public Language(ICytaLin logger)
+        public Language(IAbLog logger)
         {
             _logger = logger;
             Init(null);
@@ -94,7 +94,7 @@ namespace LordaNia
         /// lang may be null or unrecognized; Init then falls back to the language chosen from the
         /// system culture.
         /// </summary>
-        public Language(string lang, ICytaLin logger, string mainProjectName = null)
+        public Language(string lang, IAbLog logger, string mainProjectName = null)
         {
             _logger = logger;
             Init(lang, mainProjectName);

@@ -135,7 +135,7 @@ namespace StartupLogic
             }
 
             // get wow 6432 registry entries for x64
-            if (AlbeLix.WindowsVersionInfo.is64bit())
+            if (AbCommons.Helper.WindowsVersionHelper.is64bit())
             {
                 try
                 {
@@ -194,7 +194,7 @@ namespace StartupLogic
         {
             // The task COM API used here needs Windows Vista or later. Older systems return an
             // empty list.
-            if (AlbeLix.WindowsVersionInfo.Version >= AlbeLix.WindowsCodeVersion.WinVista)
+            if (AbCommons.Helper.WindowsVersionHelper.Version >= AbCommons.Helper.WindowsVersion.WindowsVista)
             {            
                 return AutostartLogic.GetStartupTaskSchedulerEntryList();                
             }

@@ -216,7 +216,7 @@ namespace StartupStarLogic
                 }
 
                 // These user run keys are watched only on 64-bit Windows.
-                if (AlbeLix.WindowsVersionInfo.is64bit())
+                if (AbCommons.Helper.WindowsVersionHelper.is64bit())
                 {
                     AutorunType[] types64 = new[] { AutorunType.RunUser, AutorunType.RunUserDisabled };
 

@@ -374,12 +374,12 @@ namespace StartupStarLogic
                 if (this.item.UserRating == -2 || this.item.UserRating == -1)
                 {
                     string fileName = this.item.GetUrlForAutostartRate(langString);
-                    AlbeLix.Internet.InternetTools.OpenURL(fileName);
+                    AbCommons.Helper.InternetHelper.OpenUrl(fileName);
                 }
                 else
                 {
                     string fileName = this.item.GetUrlForAutostartShowUserComments(langString);
-                    AlbeLix.Internet.InternetTools.OpenURL(fileName);
+                    AbCommons.Helper.InternetHelper.OpenUrl(fileName);
                 }
             }
         }

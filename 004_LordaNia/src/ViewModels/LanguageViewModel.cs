@@ -1,5 +1,5 @@
 using LordaNia.Model;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,11 +15,11 @@ namespace LordaNia.ViewModels
     public class LanguageViewModel : INotifyPropertyChanged
     {
         readonly Language _language;
-        private readonly ICytaLin _logger;
+        private readonly IAbLog _logger;
 
         #region Construction
 
-        public LanguageViewModel(ICytaLin logger, Language language)
+        public LanguageViewModel(IAbLog logger, Language language)
         {
             _logger = logger;
             _language = language;

@@ -4,8 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using CytaLin.Commons.Enumerations;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Enumerations;
+using AbLog.Commons.Interfaces;
 
 namespace PritaNix.Controls.Panels {
     public class SlideInPanel : Canvas {
@@ -34,7 +34,7 @@ namespace PritaNix.Controls.Panels {
             "HasYDirectionPriority", typeof(bool), typeof(SlideInPanel), new PropertyMetadata(true));
 
         public static readonly DependencyProperty LoggerProperty = DependencyProperty.Register(
-            "Logger", typeof(ICytaLin), typeof(SlideInPanel), new PropertyMetadata(null));
+            "Logger", typeof(IAbLog), typeof(SlideInPanel), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(
             "View", typeof(string), typeof(SlideInPanel), new PropertyMetadata(null, PropertyChangedCallback));
@@ -125,11 +125,11 @@ namespace PritaNix.Controls.Panels {
         /// </summary>
         public IEasingFunction EasingFunction { get; } = new SineEase();
 
-        public ICytaLin Logger
+        public IAbLog Logger
         {
             get
             {
-                return (ICytaLin)GetValue(LoggerProperty);
+                return (IAbLog)GetValue(LoggerProperty);
             }
 
             set
@@ -382,37 +382,37 @@ namespace PritaNix.Controls.Panels {
             } else {
                 // An unmatched View (unknown name, tag or index, or null or blank) leaves the
                 // current slide on screen and only logs an error.
-                DebugOrLog(Logger, "SlideInPanel show view: " + View + "- does not have a uielement attached", CytaLinLevel.Error);
+                DebugOrLog(Logger, "SlideInPanel show view: " + View + "- does not have a uielement attached", AbLogLevel.ERROR);
             }
         }
 
         /// <summary>
         /// A null logger silently drops the message. Verbose and Statistics are written as Info.
         /// </summary>
-        private void DebugOrLog(ICytaLin logger, String message, CytaLinLevel loglevel)
+        private void DebugOrLog(IAbLog logger, String message, AbLogLevel loglevel)
         {
             if (logger == null)
                 return;
 
             switch (loglevel)
             {
-                case CytaLinLevel.Debug:
+                case AbLogLevel.DEBUG:
                     logger.Debug(message);
                     break;
-                case CytaLinLevel.Information:
+                case AbLogLevel.INFO:
                     logger.Info(message);
                     break;
-                case CytaLinLevel.Warning:
+                case AbLogLevel.WARN:
                     logger.Warn(message);
                     break;
-                case CytaLinLevel.Error:
+                case AbLogLevel.ERROR:
                     logger.Error(message);
                     break;
-                case CytaLinLevel.Fatal:
+                case AbLogLevel.FATAL:
                     logger.Fatal(message);
                     break;
-                case CytaLinLevel.Verbose:
-                case CytaLinLevel.Statistics:
+                case AbLogLevel.VERBOSE:
+                case AbLogLevel.STATISTICS:
                     logger.Info(message);
                     break;
             }
@@ -492,7 +492,7 @@ namespace PritaNix.Controls.Panels {
 
         private void SlideOut(UIElement element, Direction direction, int time)
         {
-            DebugOrLog(Logger, "SlideInPanel: SlideOut - " + element, CytaLinLevel.Debug);
+            DebugOrLog(Logger, "SlideInPanel: SlideOut - " + element, AbLogLevel.DEBUG);
             DoubleAnimation animation =
                 new DoubleAnimation { EasingFunction = EasingFunction, Duration = new Duration(new TimeSpan(0, 0, 0, 0, time))};
             // The leaving view is hidden only once its animation finishes, so it stays visible

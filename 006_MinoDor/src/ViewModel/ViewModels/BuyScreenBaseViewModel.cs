@@ -1,11 +1,10 @@
 using System.Threading.Tasks;
 using System.Windows;
-using AlbeLix.Commands;
-using AlbeLix.Helper;
-using AlbeLix.Utils;
+using AbCommons.Commands;
+using AbCommons.Helper;
 using LordaNia.Commons.Interfaces;
 using MinoDor.Helper;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Interfaces;
 using MinoDor.Model;
 using MinoDor.Model.Pricing.Remote.Enums;
 using DrabeRex;
@@ -78,7 +77,7 @@ public abstract class BuyScreenBaseViewModel : PriceInformationBaseViewModel
 
     #endregion
 
-    protected BuyScreenBaseViewModel(ICytaLin log,
+    protected BuyScreenBaseViewModel(IAbLog log,
         FeatureScreenParameter parameter, Dialog trialDialogType) : base(log, parameter)
     {
         _trialDialogType = trialDialogType;

@@ -1,6 +1,6 @@
 using LordaNia.Commons.Interfaces;
 using MinoDor.Model.FreeScreen;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Interfaces;
 using MinoDor.Model.Pricing.Remote.Enums;
 using DrabeRex;
 
@@ -12,7 +12,7 @@ public class FreeScreenViewModel : BuyScreenBaseViewModel
     public override string TelemetryClickEventAction => "free_clicked";
     public override string TelemetryShownEventAction => "free_shown";
 
-    public FreeScreenViewModel(ICytaLin log, FreeScreenParameter parameter) : base(log, parameter, Dialog.Free)
+    public FreeScreenViewModel(IAbLog log, FreeScreenParameter parameter) : base(log, parameter, Dialog.Free)
     {
     }
 

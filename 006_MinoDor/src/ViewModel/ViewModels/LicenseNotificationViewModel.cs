@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Input;
 using BelraRel.ViewModel.ViewModels;
-using AlbeLix.Commands;
-using AlbeLix.Helper;
-using CytaLin.Commons.Interfaces;
+using AbCommons.Commands;
+using AbCommons.Helper;
+using AbLog.Commons.Interfaces;
 using MinoDor.Helper;
 using MinoDor.Model.LicenseScreen;
 using MinoDor.Model.Pricing.Remote.Enums;

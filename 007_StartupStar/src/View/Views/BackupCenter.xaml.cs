@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using AlbeLix.CustomContentDialogBox;
-using CytaLin.Commons.CustomLog;
 using BelraRel.Core.EventHandlers.EventArgs;
 using StartupStar.ViewModel.ViewModels;
 

@@ -1,4 +1,3 @@
-using AbCommons.PageTransitions;
 using MinoDor.Views.HelperViews.StartView;
 using StartupStar.Controller;
 using StartupStar.ViewModel.ViewModels;

@@ -5,8 +5,8 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using MinoDor.Model.LanvenexRegistration;
-using AlbeLix.Helper;
-using CytaLin.Commons.Interfaces;
+using AbCommons.Helper;
+using AbLog.Commons.Interfaces;
 
 namespace MinoDor.View.Controls.LanveNexRegistration;
 
@@ -17,13 +17,13 @@ public partial class LanvenexRegistrationWindow : Window
 {
     private readonly string _appName;
     private readonly string _userMailAddress;
-    private readonly ICytaLin _logger;
+    private readonly IAbLog _logger;
 
     /// <param name = "applicationName">The Appname</param>
     /// <param name="mailAddress">The email of the current user</param>
     /// <param name="logger">The Logger</param>
     /// <exception cref="ArgumentNullException"></exception>
-    public LanvenexRegistrationWindow(string applicationName, string mailAddress, ICytaLin logger)
+    public LanvenexRegistrationWindow(string applicationName, string mailAddress, IAbLog logger)
     {
         if (string.IsNullOrEmpty(applicationName)) throw new ArgumentNullException("applicationName");
 

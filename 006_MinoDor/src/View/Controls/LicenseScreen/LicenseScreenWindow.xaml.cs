@@ -2,8 +2,8 @@ using System;
 using System.Windows;
 using MinoDor.Model.LicenseScreen;
 using MinoDor.ViewModel.ViewModels;
-using AlbeLix.Helper;
-using CytaLin.Commons.Interfaces;
+using AbCommons.Helper;
+using AbLog.Commons.Interfaces;
 using DrabeRex;
 
 namespace MinoDor.View.Controls.LicenseScreen;
@@ -15,7 +15,7 @@ public partial class LicenseScreenWindow : Window
 {
     private readonly LicenseScreenViewModel _licenseScreenViewModel;
 
-    public LicenseScreenWindow(LicenseScreenParameter parameter, bool firstTimeDiscount = false, ICytaLin log = null)
+    public LicenseScreenWindow(LicenseScreenParameter parameter, bool firstTimeDiscount = false, IAbLog log = null)
     {
         Width = int.MaxValue;
         Height = int.MaxValue;

@@ -1,8 +1,8 @@
 using MinoDor.Model.TipScreen;
 using MinoDor.ViewModel.ViewModels;
 using DrabeRex;
-using AlbeLix.Helper;
-using CytaLin.Commons.Interfaces;
+using AbCommons.Helper;
+using AbLog.Commons.Interfaces;
 using System;
 using System.Windows;
 
@@ -15,7 +15,7 @@ public partial class TipScreenWindow : Window
 {
     private readonly TipScreenViewModel _tipScreenViewModel;
 
-    public TipScreenWindow(TipScreenParameter parameter, ICytaLin log = null)
+    public TipScreenWindow(TipScreenParameter parameter, IAbLog log = null)
     {
         Width = int.MaxValue;
         Height = int.MaxValue;

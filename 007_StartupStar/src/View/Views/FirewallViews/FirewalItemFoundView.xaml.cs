@@ -1,4 +1,3 @@
-using AbCommons.PageTransitions;
 using MinoDor.Views.HelperViews.StartView;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.Firewall;
 using System.Windows;

@@ -1,10 +1,6 @@
 using AbCommons.Commands;
-using AbCommons.Enums;
-using AbCommons.Events;
 using AbCommons.Interfaces;
-using AbCommons.TriStateTree;
 using MinoDor;
-using AbLog.Log;
 using StartupStar.ViewModel.ViewModels;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
 using StartupStar.Model.Model;

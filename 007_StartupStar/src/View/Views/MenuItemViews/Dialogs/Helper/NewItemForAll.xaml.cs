@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using AbCommons.Commands;
-using AbCommons.Enums;
-using AbCommons.Events;
 
 namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
 {

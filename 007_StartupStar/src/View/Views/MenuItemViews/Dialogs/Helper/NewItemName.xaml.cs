@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using AbCommons.Commands;
-using AbCommons.Events;
-using AbCommons.Enums;
 
 namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
 {

@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using AbCommons.Commands;
-using AbCommons.Enums;
-using AbCommons.Events;
 using AbCommons.Interfaces;
 using MinoDor;
-using AbLog.Log;
 using AbNotification.Communication;
 
 namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper

@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using AbCommons.Commands;
-using AbCommons.Enums;
-using AbCommons.Events;
 using MinoDor;
-using AbLog.Log;
 
 namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
 {
