@@ -190,6 +190,38 @@ namespace StartupLogic
         }
 
         /// <summary>
+        /// Writes the shortcut at PathToShortcut, or as Name.lnk in the folder of the type and status.
+        /// </summary>
+        public override void Create()
+        {
+            if (string.IsNullOrEmpty(PathToShortcut))
+                PathToShortcut = System.IO.Path.Combine(FolderPathOfItem(AutorunType, Status != StartupLogic.Status.Deactive), Name + ".lnk");
+            if (Status == StartupLogic.Status.Deactive)
+                CreateAutorunsDisabledFolder(System.IO.Path.GetDirectoryName(PathToShortcut));
+            Shortcut shortcut = new Shortcut(Path);
+            if (!string.IsNullOrEmpty(Arguments))
+                shortcut.Arguments = Arguments;
+            shortcut.WorkingDirectory = System.IO.Path.GetDirectoryName(Path);
+            shortcut.Save(PathToShortcut);
+        }
+
+        /// <summary>
+        /// Reads a file of a startup folder as the listing does: a shortcut gives its target and
+        /// arguments, any other file stands for itself.
+        /// </summary>
+        public static OneResult<IAutostartEntry> FromFile(string file, AutorunType type, bool active)
+        {
+            string name = System.IO.Path.GetFileNameWithoutExtension(file);
+            if (System.IO.Path.GetExtension(file).Equals(".lnk", StringComparison.InvariantCultureIgnoreCase))
+            {
+                Shortcut shortcut = new Shortcut();
+                shortcut.Load(file);
+                return new OneResult<IAutostartEntry>(new AutostartFolderEntry(type, active, name, shortcut.Path, shortcut.Arguments, file, false));
+            }
+            return new OneResult<IAutostartEntry>(new AutostartFolderEntry(type, active, name, file, string.Empty, file, true));
+        }
+
+        /// <summary>
         /// Remove shortcut
         /// </summary>
         public override void Delete()

@@ -13,6 +13,9 @@ namespace StartupLogic
         
         public static ILog Logger = null;
 
+        /// <summary>The running program's own name: its shortcut in a startup folder is not listed.</summary>
+        private static readonly string OwnName = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? string.Empty;
+
         #endregion
 
         #region Collections Members
@@ -367,7 +370,7 @@ namespace StartupLogic
 
                                 // removing informations about this program from the logic
                                 if (!string.IsNullOrEmpty(fileName)
-                                    && fileName.ToUpper() != App.WindowTitle.ToUpper())
+                                    && !string.Equals(Path.GetFileNameWithoutExtension(fileName), OwnName, StringComparison.OrdinalIgnoreCase))
                                 {
 
                                     // A name such as "x.lnk.lnk" loses both extensions and becomes
@@ -560,14 +563,6 @@ namespace StartupLogic
             {
                 if (folder != null)
                 {
-                    // Returning at the path "\" makes the root folder yield nothing, including its
-                    // subfolders, so called with the root folder this method always returns an
-                    // empty list.
-                    if (folder.Path.Equals(@"\"))
-                    {
-                        return configEntryList;
-                    }
-
                     IRegisteredTaskCollection collection = folder.GetTasks(
                         (int)_TASK_ENUM_FLAGS.TASK_ENUM_HIDDEN);
 
@@ -677,6 +672,8 @@ namespace StartupLogic
                                                  hasTimeDelay,
                                                  timeDelay);
 
+                                        pEntry.AsAdmin = taskDef.Principal.RunLevel == _TASK_RUNLEVEL.TASK_RUNLEVEL_HIGHEST;
+                                        pEntry.TaskTriggers.Add(DelayTaskTrigger.Create(triggerType.Value, timeDelay));
                                         configEntryList.Add(pEntry);
                                     }
                                 }
@@ -712,8 +709,7 @@ namespace StartupLogic
 
             try
             {
-                ITaskService service = (ITaskService)Activator.CreateInstance(
-                        Type.GetTypeFromCLSID(new Guid("0f87369f-a4e5-4cfc-bd3e-73e6154572dd")));
+                ITaskService service = new TaskScheduler.TaskScheduler();
                 // Passing Missing.Value for server, user, domain and password means the local
                 // machine and the current credentials.
                 service.Connect(

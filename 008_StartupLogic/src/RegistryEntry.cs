@@ -62,7 +62,7 @@ namespace StartupLogic {
                      // the text after the opening quote. So when the closing quote is the last
                      // character, the arguments are an empty substring rather than an exception.
                      if (path.Length > (second_quotation + 1)) {
-                        arguments = newP.Substring(second_quotation + 1);
+                        arguments = newP.Substring(second_quotation + 1).Trim(' ');
                      }
                      return;
                   } else {
@@ -272,7 +272,7 @@ namespace StartupLogic {
          if (IsSpecial(AutorunType)) {
             ChangeSpecialStatus(AutorunType, Name, status == Status.Active);
          } else {
-            ChangeUserStatus(AutorunType, Name, Path, status == Status.Active);
+            ChangeUserStatus(AutorunType, Name, ParameterPath, status == Status.Active);
          }
 
          Status = status;
@@ -294,7 +294,7 @@ namespace StartupLogic {
             if (IsSpecial(AutorunType)) {
                ChangeSpecialUserUser(AutorunType, type, Path, Status == Status.Active);
             } else {
-               ChangeUserUser(AutorunType, type, Name, Path, Status == Status.Active);
+               ChangeUserUser(AutorunType, type, Name, ParameterPath, Status == Status.Active);
             }
             // AutorunType is updated last because the move above still needs the old type to find
             // and remove the old value.
@@ -314,6 +314,38 @@ namespace StartupLogic {
             }
          }
          return true;
+      }
+
+      public override void Create() {
+         bool active = Status != Status.Deactive;
+         if (IsSpecial(AutorunType)) {
+            AddStringToIcon(RootKeyOfItem(AutorunType), RegistryPathOfItem(AutorunType, active), RegistryValueOfItem(AutorunType), Name);
+         } else {
+            AddData(RootKeyOfItem(AutorunType), RegistryPathOfItem(AutorunType, active), Name, ParameterPath);
+         }
+      }
+
+      /// <summary>
+      /// Reads the first value of a Run key from a registry export (.reg): the key names the
+      /// type, the value name and data the entry.
+      /// </summary>
+      public static OneResult<IAutostartEntry> FromFile(string file) {
+         AutorunType? type = null;
+         foreach (string line in File.ReadAllLines(file)) {
+            string text = line.Trim();
+            if (text.StartsWith("[")) {
+               string key = text.Trim('[', ']');
+               int root = key.IndexOf('\\');
+               bool user = key.StartsWith("HKEY_CURRENT_USER", StringComparison.OrdinalIgnoreCase);
+               type = Enum.GetValues(typeof(AutorunType)).Cast<AutorunType>().Where(t => OneUserAutorunType.Contains(t) == user && !IsSpecial(t))
+                  .Cast<AutorunType?>().FirstOrDefault(t => string.Equals(RegistryPathOfItem(t.Value, true), key.Substring(root + 1), StringComparison.OrdinalIgnoreCase));
+            } else if (type != null && text.StartsWith("\"") && text.Contains("\"=\"")) {
+               int separator = text.IndexOf("\"=\"");
+               string data = text.Substring(separator + 3).TrimEnd('"').Replace("\\\\", "\\").Replace("\\\"", "\"");
+               return new OneResult<IAutostartEntry>(new RegistryEntry(type.Value, true, text.Substring(1, separator - 1), data));
+            }
+         }
+         return new OneResult<IAutostartEntry>(null);
       }
 
       public override void Delete() {
@@ -444,7 +476,7 @@ namespace StartupLogic {
             throw new ArgumentException("path");
          }
          if (string.IsNullOrEmpty(name)) {
-            name = Path.GetFileNameWithoutExtension(path);
+            name = System.IO.Path.GetFileNameWithoutExtension(path);
          }
 
          AutorunType type = AutorunType.UserRun;

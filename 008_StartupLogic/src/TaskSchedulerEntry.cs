@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 using TaskScheduler;
 using System.Security.AccessControl;
 using System.IO;
@@ -32,6 +35,33 @@ namespace StartupLogic
             Arguments = arguments;
             StartUser = StartUser.AllUsers;          
         }
+
+        /// <summary>
+        /// A task that is not registered yet: Create registers it with these triggers, starting at
+        /// dateTime. It counts as delayed when a boot or logon trigger has a delay.
+        /// </summary>
+        public TaskSchedulerEntry(StartUser startUser, string name, string entryPath, bool enabled, string path, string arguments,
+            bool asAdmin, List<ITaskTrigger> triggers, DateTime dateTime)
+            : this(name, enabled, entryPath, path, arguments, false, null)
+        {
+            StartUser = startUser;
+            AsAdmin = asAdmin;
+            DateTime = dateTime;
+            TaskTriggers.AddRange(triggers.Where(t => t != null));
+            var delay = TaskTriggers.OfType<DelayTaskTrigger>().Select(t => t.DelayText).FirstOrDefault(t => t != null);
+            if (enabled && delay != null)
+            {
+                Status = Status.Delayed;
+                m_Time = delay;
+            }
+        }
+
+        [XmlIgnore]
+        public List<ITaskTrigger> TaskTriggers { get; } = new List<ITaskTrigger>();
+
+        public DateTime DateTime { get; set; } = DateTime.Now;
+
+        public ITaskTrigger GeTaskTrigger() => TaskTriggers.FirstOrDefault();
            
         private bool m_Admin;
         private string m_Time;
@@ -297,80 +327,77 @@ namespace StartupLogic
 			if (String.IsNullOrEmpty(path))
 				throw new ArgumentException("Path cannot be empty");
 
-			// A missing name falls back to the file name without extension, e.g.
-			// "C:\Apps\tool.exe" gives "tool".
 			if (String.IsNullOrEmpty(name))
 				name = System.IO.Path.GetFileNameWithoutExtension(path);
 
 			try
 			{
-				// Create the TaskService object 
-				ITaskService ts = new TaskScheduler.TaskScheduler();
-
-				ts.Connect(System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-				// New tasks always go into the root folder, which matches the "\" folder path
-				// stored on the returned entry.
-				ITaskFolder tf= ts.GetFolder(@"\");
-
-				// Za³o¿enie nowego taska
-
-				ITaskDefinition def = ts.NewTask(0);
-				def.Settings.Enabled = autostart;
-				def.Settings.Hidden = false;
-				// The battery and idle settings are turned off so the task is neither blocked nor
-				// stopped on battery power or when idle ends.
-				def.Settings.StopIfGoingOnBatteries = false;
-				def.Settings.DisallowStartIfOnBatteries = false;
-				def.Settings.IdleSettings.StopOnIdleEnd = false;
-				if (highestRights)
-					def.Principal.RunLevel = _TASK_RUNLEVEL.TASK_RUNLEVEL_HIGHEST;
-
-				ITriggerCollection triggerCollec = def.Triggers;
-
-				// Create the task trigger
-                ITrigger trigger = triggerCollec.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON);
-
-				// Only a logon trigger is created, so the delay is applied to it alone.
-				if (delayed && !String.IsNullOrEmpty(delayTime))
-				{
-					ILogonTrigger btrigger = trigger as ILogonTrigger;
-					if (btrigger!=null)
-						btrigger.Delay = delayTime;
-				}
-
-				trigger.Enabled = true;   
-
-				IActionCollection actionCollec = def.Actions;
-
-				// Create the task action
-				IAction action = actionCollec.Create(_TASK_ACTION_TYPE.TASK_ACTION_EXEC);
-				
-				IExecAction execAction = action as IExecAction;
-				if (execAction != null)
-				{
-					execAction.Path = path;
-					if (!String.IsNullOrEmpty(parameter))
-						execAction.Arguments = parameter;
-					execAction.WorkingDirectory = System.IO.Path.GetDirectoryName(path);
-
-					// Register the task
-					tf.RegisterTaskDefinition(name, def, (int)_TASK_CREATION.TASK_CREATE_OR_UPDATE, null, null, _TASK_LOGON_TYPE.TASK_LOGON_NONE, null);
-					
-					// The delay string is passed both as the delayed flag source and as Time, so
-					// RestoreChanges can later reapply it.
-					TaskSchedulerEntry entry =
-						new TaskSchedulerEntry(name,autostart ,@"\", path, parameter, delayed && !String.IsNullOrEmpty(delayTime), delayTime);                
-
-					return entry;
-				}
+				var entry = new TaskSchedulerEntry(StartUser.AllUsers, name, @"\", autostart, path, parameter, highestRights,
+					new List<ITaskTrigger> { DelayTaskTrigger.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON, delayed ? delayTime : null) }, DateTime.Now);
+				entry.Create();
+				return entry;
 			}            
 			catch (Exception)
 			{
-				//Wyst¹pi³ problem podczas tworzenia zadania...
 			}
 
 			return null;
 		}
+
+        /// <summary>
+        /// Registers the task (or replaces one of the same name) with its triggers, its program
+        /// and, when AsAdmin, the highest run level.
+        /// </summary>
+        public override void Create()
+        {
+            ITaskService ts = new TaskScheduler.TaskScheduler();
+            ts.Connect(System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);
+            ITaskFolder tf = ts.GetFolder(String.IsNullOrEmpty(m_EntryPath) ? @"\" : m_EntryPath);
+
+            ITaskDefinition def = ts.NewTask(0);
+            def.Settings.Enabled = Status != Status.Deactive;
+            def.Settings.Hidden = false;
+            def.Settings.StopIfGoingOnBatteries = false;
+            def.Settings.DisallowStartIfOnBatteries = false;
+            def.Settings.IdleSettings.StopOnIdleEnd = false;
+            if (AsAdmin)
+                def.Principal.RunLevel = _TASK_RUNLEVEL.TASK_RUNLEVEL_HIGHEST;
+
+            foreach (TaskTrigger trigger in TaskTriggers)
+                trigger.AddTo(def.Triggers, DateTime);
+
+            IExecAction execAction = (IExecAction)def.Actions.Create(_TASK_ACTION_TYPE.TASK_ACTION_EXEC);
+            execAction.Path = Path;
+            if (!String.IsNullOrEmpty(Arguments))
+                execAction.Arguments = Arguments;
+            execAction.WorkingDirectory = System.IO.Path.GetDirectoryName(Path);
+
+            tf.RegisterTaskDefinition(Name, def, (int)_TASK_CREATION.TASK_CREATE_OR_UPDATE, null, null, _TASK_LOGON_TYPE.TASK_LOGON_NONE, null);
+        }
+
+        /// <summary>
+        /// Reads a task file as the Task Scheduler keeps it (System32\Tasks). Like the listing, only
+        /// a task that starts at boot or logon and runs a program is an entry.
+        /// </summary>
+        public static OneResult<IAutostartEntry> FromFile(string file)
+        {
+            XNamespace ns = "http://schemas.microsoft.com/windows/2004/02/mit/task";
+            XElement task = XDocument.Load(file).Root;
+            XElement trigger = task?.Element(ns + "Triggers")?.Elements().FirstOrDefault(t => t.Name == ns + "BootTrigger" || t.Name == ns + "LogonTrigger");
+            XElement exec = task?.Element(ns + "Actions")?.Element(ns + "Exec");
+            if (trigger == null || exec == null)
+                return new OneResult<IAutostartEntry>(null);
+
+            string delay = (string)trigger.Element(ns + "Delay");
+            bool enabled = (string)task.Element(ns + "Settings")?.Element(ns + "Enabled") != "false" && (string)trigger.Element(ns + "Enabled") != "false";
+            string directory = System.IO.Path.GetDirectoryName(file);
+            int tasks = directory.LastIndexOf(@"\Tasks", StringComparison.OrdinalIgnoreCase);
+            var entry = new TaskSchedulerEntry(System.IO.Path.GetFileName(file), enabled, tasks < 0 ? @"\" : @"\" + directory.Substring(tasks + 6).Trim('\\'),
+                (string)exec.Element(ns + "Command") ?? "", (string)exec.Element(ns + "Arguments"), !string.IsNullOrEmpty(delay), delay);
+            entry.AsAdmin = (string)task.Element(ns + "Principals")?.Element(ns + "Principal")?.Element(ns + "RunLevel") == "HighestAvailable";
+            entry.TaskTriggers.Add(DelayTaskTrigger.Create(trigger.Name == ns + "BootTrigger" ? _TASK_TRIGGER_TYPE2.TASK_TRIGGER_BOOT : _TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON, delay));
+            return new OneResult<IAutostartEntry>(entry);
+        }
 		
 		public override AutostartEntry Clone()
         {

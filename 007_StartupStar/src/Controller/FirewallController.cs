@@ -1,11 +1,6 @@
 using AbCommons.Helper;
 using MinoDor;
-using AbStartup;
-using AbStartup.Base;
-using AbStartup.Enums;
-using AbStartup.Helpers;
-using AbStartup.Interfaces;
-using AbStartup.Models;
+using StartupLogic;
 using log4net;
 using Microsoft.Win32;
 using StartupStar.Controller.RegistryMonitor;
@@ -48,25 +43,25 @@ namespace StartupStar.Controller
         /// </summary>
         private static readonly List<AutorunType> _autoRun = new List<AutorunType>()
         {
-            AutorunType.RunHklm,
-            AutorunType.Run,
-            AutorunType.RunOnce,
-            AutorunType.RunServices,
-            AutorunType.RunServicesOnce,
-            AutorunType.Explorer,
-            AutorunType.ExplorerUser
+            AutorunType.LocalRun,
+            AutorunType.UserRun,
+            AutorunType.UserRunOnce,
+            AutorunType.LocalServices,
+            AutorunType.LocalServicesOnce,
+            AutorunType.LocalSpecialRun,
+            AutorunType.UserSpecialRun
         };
 
         private static readonly List<AutorunType> _autoRun64bit = new List<AutorunType>()
         {
-            AutorunType.RunHklm64,
-            AutorunType.RunHklm64Keys
+            AutorunType.LocalRunWow6432,
+            AutorunType.LocalRunOnceWow6432
         };
 
         private static readonly List<AutorunType> _policies = new List<AutorunType>()
         {
-            AutorunType.PolicyRun,
-            AutorunType.PolicyRunUser
+            AutorunType.LocalPolicies,
+            AutorunType.UserPolicies
         };
 
         private static FileSystemWatcher _watcherUserAutorun;
@@ -261,7 +256,7 @@ namespace StartupStar.Controller
                 ForAll = true,
                 StartType = StartType.TaskLogon,
                 Parameter = "-minimized",
-                SelectedLocation = Location.Task,
+                SelectedLocation = Location.TaskScheduler,
                 Delay = 1
             }.GetEntry() as TaskSchedulerEntry;
         }
@@ -329,9 +324,9 @@ namespace StartupStar.Controller
                 // the watchers for the others.
                 try
                 {
-                    var key = AutostartHelper.RegistryPathOfItem(ar, true);
+                    var key = AutostartEntry.RegistryPathOfItem(ar, true);
 
-                    var registry = AutostartHelper.RootKeyOfItem(ar)
+                    var registry = AutostartEntry.RootKeyOfItem(ar)
                         .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                     // A missing key is skipped without a watcher. It is never watched later, even
                     // if it is created afterwards.
@@ -361,9 +356,9 @@ namespace StartupStar.Controller
                 {
                     try
                     {
-                        var key = AutostartHelper.RegistryPathOfItem(ar, true);
+                        var key = AutostartEntry.RegistryPathOfItem(ar, true);
 
-                        var registry = AutostartHelper.RootKeyOfItem(ar)
+                        var registry = AutostartEntry.RootKeyOfItem(ar)
                             .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                         if (registry == null) continue;
 
@@ -386,9 +381,9 @@ namespace StartupStar.Controller
             {
                 try
                 {
-                    var key = AutostartHelper.RegistryPathOfItem(ar, true);
+                    var key = AutostartEntry.RegistryPathOfItem(ar, true);
 
-                    var registry = AutostartHelper.RootKeyOfItem(ar)
+                    var registry = AutostartEntry.RootKeyOfItem(ar)
                         .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                     if (registry == null) continue;
 
@@ -414,7 +409,7 @@ namespace StartupStar.Controller
         {
             // The current entries are compared against the last saved snapshot. Entries that have
             // no Name-and-ExePath match in the snapshot are treated as new.
-            var entries = new AbStartupController().GetAutostartEntries(true).Items;
+            var entries = new List<IAutostartEntry>(AutostartLogic.GetStartupEntries());
             var userEntries = new List<ItemViewModel>();
             var bfes = JSONHelper.ReadFromJsonFile<List<BackupAutostartEntry>>(StringConstants.FirewallLastEntriesFileName);
             // When no snapshot file exists, nothing is reported. This keeps a first run from
@@ -725,12 +720,12 @@ namespace StartupStar.Controller
 
         private static void WatcherUserAutorun_Created(object sender, FileSystemEventArgs e)
         {
-            NewFromFolder(e, AutorunType.UserStartup);
+            NewFromFolder(e, AutorunType.UserAutorun);
         }
 
         private static void WatcherEntryCreated(object sender, FileSystemEventArgs e)
         {
-            NewFromFolder(e, AutorunType.AllUserStartup);
+            NewFromFolder(e, AutorunType.AllUsersAutorun);
         }
 
         private static void WatcherTaskSchedulerAutorunCreated(object sender, FileSystemEventArgs e)
@@ -752,19 +747,19 @@ namespace StartupStar.Controller
                 File.GetAttributes(e.FullPath).HasFlag(FileAttributes.Directory)) return;
 
             OneResult<IAutostartEntry> res;
-            if (autorunType == AutorunType.UserStartup || autorunType == AutorunType.AllUserStartup)
+            if (autorunType == AutorunType.UserAutorun || autorunType == AutorunType.AllUsersAutorun)
             {
-                res = AutostartFolderStartupController.FromFile(e.FullPath, autorunType, true);
+                res = AutostartFolderEntry.FromFile(e.FullPath, autorunType, true);
             }
             else if (autorunType == AutorunType.TaskScheduler)
             {
-                res = TaskSchedulerStartupController.FromFile(e.FullPath);
+                res = TaskSchedulerEntry.FromFile(e.FullPath);
             }
             else
             {
                 // With the callers above this branch is never reached. It covers any other type
                 // passed to this method.
-                res = RegistryStartupController.FromFile(e.FullPath);
+                res = RegistryEntry.FromFile(e.FullPath);
             }
 
             // A null result and a result without an item are both ignored silently.

@@ -90,7 +90,7 @@ namespace StartupStar.Controller
         /// Reports only entries whose name and process name pair is not yet in the local list,
         /// compared exactly, unlike the lookups.
         /// </summary>
-        public static async void UpdateProgramsOnServer(List<AbStartup.Interfaces.IAutostartEntry> autostartEntries)
+        public static async void UpdateProgramsOnServer(List<StartupLogic.IAutostartEntry> autostartEntries)
         {
             await Task.Run(() =>
             {

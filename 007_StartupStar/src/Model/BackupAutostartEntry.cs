@@ -1,6 +1,6 @@
 namespace StartupStar.Model
 {
-    using AbStartup.Interfaces;
+    using StartupLogic;
     using System;
     using StartItemViewModel = ViewModel.ViewModels.HelperViewModels.StartItem.ItemViewModel;
 

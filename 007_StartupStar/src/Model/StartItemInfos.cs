@@ -1,10 +1,6 @@
 namespace StartupStar.Model
 {
-    using AbStartup.Enums;
-    using AbStartup.Interfaces;
-    using AbStartup.Models;
-    using AbStartup.Models.TaskTriggerHelper;
-    using AbStartup.Models.TaskTriggerHelper.Interfaces;
+    using StartupLogic;
     using System;
     using System.Collections.Generic;
 
@@ -17,7 +13,7 @@ namespace StartupStar.Model
         public string Name;
         public string Path;
         public string Parameter;
-        public StartUser StartUser = StartUser.ALLUSER;
+        public StartUser StartUser = StartUser.AllUsers;
         public Location Location;
         public BootTaskTrigger BootTaskTrigger = new BootTaskTrigger();
         public bool NeedHighestRights;
@@ -58,11 +54,11 @@ namespace StartupStar.Model
         {
             IAutostartEntry res = null;
 
-            if (Location == Location.AUTOSTART_FOLDER)
+            if (Location == Location.Autostart)
                 res = AutostartFolderEntry.CreateEntry(StartUser, Path, Parameter, Name);
-            if (Location == Location.REGISTRY)
+            if (Location == Location.Registry)
                 res = RegistryEntry.CreateEntry(StartUser, Path, Parameter, Name);
-            if (Location == Location.TASK)
+            if (Location == Location.TaskScheduler)
             {
                 // A clone of the selected trigger is stored, so later edits in the dialog do not
                 // change entries already built; each call rebuilds the list.

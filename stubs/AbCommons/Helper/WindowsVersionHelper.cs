@@ -21,8 +21,9 @@ namespace AbCommons.Helper
             get
             {
                 var v = Environment.OSVersion.Version;
+                // Elsewhere (Mono) the stand-ins serve the Windows APIs in their newest form.
                 if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                    return WindowsVersion.Unknown;
+                    return WindowsVersion.Windows10;
                 if (v.Major >= 10)
                     return WindowsVersion.Windows10;
                 if (v.Major == 6)

@@ -21,9 +21,7 @@ using LordaNia;
 using LordaNia.Model;
 using AbLog.Commons.Interfaces;
 using AbNotification;
-using AbStartup;
-using AbStartup.Enums;
-using AbStartup.Interfaces;
+using StartupLogic;
 using LiveCharts;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
@@ -54,7 +52,7 @@ public class DataViewModel : BaseViewModel
     /// </summary>
     public static DataViewModel This;
 
-    public static Status FilterStatus { get; set; } = Status.UNDEFINED;
+    public static Status FilterStatus { get; set; } = Status.Undefined;
     /// <summary>
     /// Read once when the type is first used. It may be null, which InsertEntry handles before
     /// appending.
@@ -103,7 +101,7 @@ public class DataViewModel : BaseViewModel
     {
         get
         {
-            if (FilterStatus == Status.DELAYED) return (SolidColorBrush)Application.Current.TryFindResource("StartupStar.Gray");
+            if (FilterStatus == Status.Delayed) return (SolidColorBrush)Application.Current.TryFindResource("StartupStar.Gray");
             return (SolidColorBrush)Application.Current.TryFindResource("StartupStar.LightGray");
         }
     }
@@ -114,40 +112,40 @@ public class DataViewModel : BaseViewModel
     /// </summary>
     public bool ActiveShow
     {
-        get => FilterStatus == Status.ACTIVE;
+        get => FilterStatus == Status.Active;
         set
         {
-            if (value) FilterStatus = Status.ACTIVE;
+            if (value) FilterStatus = Status.Active;
             InvokeFilterStatusChanged();
         }
     }
 
     public bool DeactivatedShow
     {
-        get => FilterStatus == Status.INACTIVE;
+        get => FilterStatus == Status.Deactive;
         set
         {
-            if (value) FilterStatus = Status.INACTIVE;
+            if (value) FilterStatus = Status.Deactive;
             InvokeFilterStatusChanged();
         }
     }
 
     public bool DelayedShow
     {
-        get => FilterStatus == Status.DELAYED;
+        get => FilterStatus == Status.Delayed;
         set
         {
-            if (value) FilterStatus = Status.DELAYED;
+            if (value) FilterStatus = Status.Delayed;
             InvokeFilterStatusChanged();
         }
     }
 
     public bool UndefinedShow
     {
-        get => FilterStatus == Status.UNDEFINED;
+        get => FilterStatus == Status.Undefined;
         set
         {
-            if (value) FilterStatus = Status.UNDEFINED;
+            if (value) FilterStatus = Status.Undefined;
             InvokeFilterStatusChanged();
         }
     }
@@ -334,10 +332,9 @@ public class DataViewModel : BaseViewModel
 
     public static void SaveAutoStartList()
     {
-        AbStartupController abStartupController = new AbStartupController();
         // Stores the current autostart list as the baseline for the next comparison in
         // LoadBackupList.
-        var entries = abStartupController.GetAutostartEntries(true).Items;
+        var entries = new List<IAutostartEntry>(AutostartLogic.GetStartupEntries());
         var backups = new List<BackupAutostartEntry>();
         foreach (var entry in entries)
         {
@@ -378,9 +375,9 @@ public class DataViewModel : BaseViewModel
         // the three checked fall into no bucket.
         foreach (StartItemViewModel entry in _startItemViewModels.Where(i => !i.IsHiddenByDefault()))
         {
-            if (entry.AutostartEntry.Status == Status.DELAYED) delayed++;
-            else if (entry.AutostartEntry.Status == Status.INACTIVE) deactivated++;
-            else if (entry.AutostartEntry.Status == Status.ACTIVE) activeReal++;
+            if (entry.AutostartEntry.Status == Status.Delayed) delayed++;
+            else if (entry.AutostartEntry.Status == Status.Deactive) deactivated++;
+            else if (entry.AutostartEntry.Status == Status.Active) activeReal++;
         }
         // The stroke uses the panel background colour, so the 7-pixel stroke draws visible gaps
         // between slices.
@@ -443,8 +440,7 @@ public class DataViewModel : BaseViewModel
 
     private static void ReloadStartList()
     {
-        AbStartupController abStartupController = new();
-        List<IAutostartEntry> entries = abStartupController.GetAutostartEntries(true).Items;
+        List<IAutostartEntry> entries = new List<IAutostartEntry>(AutostartLogic.GetStartupEntries());
         IAutostartEntry firewallEntry = FirewallController.GetFirewallEntry();
         // The list is sorted descending because InsertEntry adds new items at index 0. The final
         // visible order is therefore ascending by name.

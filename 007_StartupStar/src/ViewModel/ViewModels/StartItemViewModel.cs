@@ -3,11 +3,7 @@ using AbCommons.ViewModels;
 using MinoDor;
 using PritaNix.Controls.Dialogs.AbMessageBox;
 using LordaNia.Model;
-using AbStartup.Enums;
-using AbStartup.Helpers;
-using AbStartup.Interfaces;
-using AbStartup.Models;
-using AbStartup.Models.TaskTriggerHelper;
+using StartupLogic;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
 using StartupStar.Model;
 using StartupStar.Resources.Images;
@@ -70,7 +66,7 @@ namespace StartupStar.ViewModel.ViewModels
             {
                 // The button shows its active colour while hovered or while the entry already has
                 // that status. Otherwise it shows the neutral dark blue.
-                if (!MouseIsOverActivate && Status != Status.Activated)
+                if (!MouseIsOverActivate && Status != Status.Active)
                     return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.DarkBlue");
 
                 return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Green");
@@ -81,7 +77,7 @@ namespace StartupStar.ViewModel.ViewModels
             }
         }
 
-        public AbStartup.Interfaces.IAutostartEntry AutostartEntry { get; private set; }
+        public IAutostartEntry AutostartEntry { get; private set; }
 
         /// <summary>
         /// Maps StartType to a localized label. File and any unlisted type give an empty string.
@@ -163,7 +159,7 @@ namespace StartupStar.ViewModel.ViewModels
         {
             get
             {
-                if (!MouseIsOverBlock && Status != Status.Blocked)
+                if (!MouseIsOverBlock && Status != Status.Block)
                     return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.DarkBlue");
 
                 return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Gray");
@@ -179,7 +175,7 @@ namespace StartupStar.ViewModel.ViewModels
         {
             get
             {
-                if (!MouseIsOverDeactivate && Status != Status.Deactivated)
+                if (!MouseIsOverDeactivate && Status != Status.Deactive)
                     return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.DarkBlue");
 
                 return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Red");
@@ -301,13 +297,13 @@ namespace StartupStar.ViewModel.ViewModels
             {
                 switch (_status)
                 {
-                    case Status.Blocked:
+                    case Status.Block:
                         return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Gray");
-                    case Status.Deactivated:
+                    case Status.Deactive:
                         return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Red");
-                    case Status.Deleted:
+                    case Status.Delete:
                         return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Gray");
-                    case Status.Activated:
+                    case Status.Active:
                         return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Green");
                     case Status.Delayed:
                         return (SolidColorBrush)System.Windows.Application.Current.TryFindResource("StartupStar.Orange");
@@ -356,7 +352,7 @@ namespace StartupStar.ViewModel.ViewModels
                     {
                         // A FilterStatus of Hidden means no status filter. Any other value hides
                         // every item whose status differs from it.
-                        return (DataViewModel.FilterStatus != Status.Hidden && Status != DataViewModel.FilterStatus);
+                        return (DataViewModel.FilterStatus != Status.Undefined && Status != DataViewModel.FilterStatus);
                     }
                 }
 
@@ -537,17 +533,17 @@ namespace StartupStar.ViewModel.ViewModels
         {
             get
             {
-                if (AutostartEntry.Location == AbStartup.Enums.Location.LocationHKLMStartupFolder)
+                if (AutostartEntry.Location == StartupLogic.Location.Autostart)
                 {
                     return LanguageHelper.GetString("StartEntry.Folder");
                 }
 
-                if (AutostartEntry.Location == AbStartup.Enums.Location.LocationInRegistry)
+                if (AutostartEntry.Location == StartupLogic.Location.Registry)
                 {
                     return LanguageHelper.GetString("StartEntry.Registry");
                 }
 
-                if (AutostartEntry.Location == AbStartup.Enums.Location.LocationInTaskScheduler)
+                if (AutostartEntry.Location == StartupLogic.Location.TaskScheduler)
                 {
                     return LanguageHelper.GetString("StartEntry.Taskscheduler");
                 }
@@ -636,13 +632,13 @@ namespace StartupStar.ViewModel.ViewModels
             {
                 switch (_status)
                 {
-                    case Status.Blocked:
+                    case Status.Block:
                         return LanguageHelper.GetString("BlockedB");
-                    case Status.Deactivated:
+                    case Status.Deactive:
                         return LanguageHelper.GetString("DeactivatedB");
-                    case Status.Deleted:
+                    case Status.Delete:
                         return LanguageHelper.GetString("DeletedB");
-                    case Status.Activated:
+                    case Status.Active:
                         return LanguageHelper.GetString("ActivatedB");
                     case Status.Delayed:
                         return LanguageHelper.GetString("DelayedB");
@@ -728,7 +724,7 @@ namespace StartupStar.ViewModel.ViewModels
             ShowCloseBearbeitenStartArtCommand = new RelayCommand(OpenCloseBearbeitenStartArt);
             ShowCloseBearbeitenCommand = new RelayCommand(OpenCloseBearbeiten);
             SpeichernCommand = new RelayCommand(Save);
-            UpdateStatusItem = new RelayCommandGeneric<AbStartup.Enums.Status>(UpdateStatus);
+            UpdateStatusItem = new RelayCommandGeneric<StartupLogic.Status>(UpdateStatus);
 
             // Localized texts are cached by bindings, so they must be re-raised when the language
             // changes.
@@ -752,7 +748,7 @@ namespace StartupStar.ViewModel.ViewModels
 
         public bool IsHiddenByDefault()
         {
-            if (StartType == StartType.File || Status == Status.Deleted || Status == Status.Blocked)
+            if (StartType == StartType.File || Status == Status.Delete || Status == Status.Block)
             {
                 return true;
             }
@@ -764,17 +760,17 @@ namespace StartupStar.ViewModel.ViewModels
         /// Derives StartType from the location, and for scheduler entries from the trigger type. It
         /// must run before Status is set, because HideItem and the brushes read StartType.
         /// </summary>
-        public void SetValues(AbStartup.Interfaces.IAutostartEntry entry)
+        public void SetValues(IAutostartEntry entry)
         {
-            if (entry.Location == Location.LocationHKLMStartupFolder)
+            if (entry.Location == Location.Autostart)
             {
                 StartType = StartType.AutoStart;
             }
-            else if (entry.Location == Location.LocationInRegistry)
+            else if (entry.Location == Location.Registry)
             {
                 StartType = StartType.Registry;
             }
-            else if (entry.Location == Location.LocationInTaskScheduler)
+            else if (entry.Location == Location.TaskScheduler)
             {
                 // Assumes every scheduler-located entry is a TaskSchedulerEntry. The trigger
                 // checks run in sequence, so when several match, the last matching check wins.
@@ -830,7 +826,7 @@ namespace StartupStar.ViewModel.ViewModels
 
             // Higher rights apply only to task scheduler entries. Any other autorun type gives
             // false.
-            UseHigherRights = entry != null && entry.AutorunType == AutorunType.TaskScheduler && (entry as TaskSchedulerEntry).HigherRights;
+            UseHigherRights = entry != null && entry.AutorunType == AutorunType.TaskScheduler && (entry as TaskSchedulerEntry).AsAdmin;
         }
 
         #endregion Public Methods
@@ -916,7 +912,7 @@ namespace StartupStar.ViewModel.ViewModels
             if (resultOfDelete == MessageBoxResult.OK)
             {
                 AutostartEntry.Delete();
-                Status = Status.Deleted;
+                Status = Status.Delete;
                 BackupController.AddEntryToBackUp(new BackupAutostartEntry(AutostartEntry.Clone(), null, BackupAutostartEntry.ToDoEnum.CREATE));
             }
         }
@@ -1004,13 +1000,13 @@ namespace StartupStar.ViewModel.ViewModels
 
             // A backup of the state before and after is kept around each change. CREATE restores
             // the old entry and DELETE removes the new one.
-            if (status == Status.Deactivated || status == Status.Activated)
+            if (status == Status.Deactive || status == Status.Active)
             {
                 BackupController.AddEntryToBackUp(new BackupAutostartEntry(AutostartEntry.Clone(), null, BackupAutostartEntry.ToDoEnum.CREATE));
                 AutostartEntry.ChangeStatus(status);
                 BackupController.AddEntryToBackUp(new BackupAutostartEntry(AutostartEntry.Clone(), null, BackupAutostartEntry.ToDoEnum.DELETE));
 
-                if (status == Status.Activated)
+                if (status == Status.Active)
                 {
                     // A newly activated entry is registered so the firewall controller does not
                     // treat its re-appearance as a foreign addition.
@@ -1018,7 +1014,7 @@ namespace StartupStar.ViewModel.ViewModels
                 }
             }
 
-            if (status == Status.Blocked)
+            if (status == Status.Block)
             {
                 BackupController.AddEntryToBackUp(new BackupAutostartEntry(AutostartEntry.Clone(), null, BackupAutostartEntry.ToDoEnum.CREATE));
                 FirewallController.BlockTheEntry(AutostartEntry);

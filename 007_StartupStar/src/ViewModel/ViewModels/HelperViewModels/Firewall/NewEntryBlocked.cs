@@ -18,7 +18,7 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.Firewall
 
         private readonly FirewalItemBlockedView _firewalItemBlockView = new FirewalItemBlockedView();
         private static readonly NotificationManager _notificationManager = AbstractApplication.NotificationManager;
-        public NewEntryBlocked(AbStartup.Interfaces.IAutostartEntry entry)
+        public NewEntryBlocked(StartupLogic.IAutostartEntry entry)
         {
             UserControl = _firewalItemBlockView;
             _firewalItemBlockView.TxtName.Text = entry.Name;

@@ -20,12 +20,12 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.Firewall
         public UserControl UserControl { get; }
 
         private readonly FirewallItemFoundView _firewallItemFoundView = new FirewallItemFoundView();
-        private readonly AbStartup.Interfaces.IAutostartEntry _entry;
+        private readonly StartupLogic.IAutostartEntry _entry;
         private static readonly NotificationManager _notificationManager = AbstractApplication.NotificationManager;
         private bool _block;
         private bool _delete;
         private bool _allow;
-        public NewEntryFound(AbStartup.Interfaces.IAutostartEntry entry, bool startedFromSuspiciousFolder = false)
+        public NewEntryFound(StartupLogic.IAutostartEntry entry, bool startedFromSuspiciousFolder = false)
         {
             _entry = entry;
 

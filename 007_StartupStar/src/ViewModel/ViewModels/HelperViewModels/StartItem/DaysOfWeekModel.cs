@@ -1,5 +1,5 @@
 using AbCommons.ViewModels;
-using AbStartup.Enums;
+using StartupLogic;
 
 namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
 {

@@ -9,12 +9,7 @@ using StartupStar.Model.Converter;
 using System.Collections.Generic;
 using AbCommons.ViewModels;
 using MinoDor;
-using AbStartup.Enums;
-using AbStartup.Extensions;
-using AbStartup.Interfaces;
-using AbStartup.Models;
-using AbStartup.Models.TaskTriggerHelper;
-using AbStartup.Models.TaskTriggerHelper.Interfaces;
+using StartupLogic;
 using StartupStar.Model.Enum;
 using StartupStar.Model;
 using System.Text.Json.Serialization;
@@ -433,8 +428,8 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
 
             // Set after SelectedLocation so that a true value cannot be reset by the location
             // setter.
-            AsAdmin = autostartEntry != null && autostartEntry.AutorunType == AutorunType.TaskScheduler && (autostartEntry as TaskSchedulerEntry).HigherRights;
-            ForAll = autostartEntry.StartUser == StartUser.ForAllUsers;
+            AsAdmin = autostartEntry != null && autostartEntry.AutorunType == AutorunType.TaskScheduler && (autostartEntry as TaskSchedulerEntry).AsAdmin;
+            ForAll = autostartEntry.StartUser == StartUser.AllUsers;
             NewItem = false;
 
             if (StartType == StartType.TaskBoot)
@@ -498,12 +493,12 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
 
             if (SelectedLocation == Location.Registry)
             {
-                autostartEntry = RegistryEntry.CreateEntry(ForAll? StartUser.ForAllUsers : StartUser.CurrentUser, ExePath, Parameter, Name);
+                autostartEntry = RegistryEntry.CreateEntry(ForAll? StartUser.AllUsers : StartUser.ActualUser, ExePath, Parameter, Name);
             }
 
             if (SelectedLocation == Location.Autostart)
             {
-                autostartEntry = AutostartFolderEntry.CreateEntry(ForAll ? StartUser.ForAllUsers : StartUser.CurrentUser, ExePath, Parameter, Name);
+                autostartEntry = AutostartFolderEntry.CreateEntry(ForAll ? StartUser.AllUsers : StartUser.ActualUser, ExePath, Parameter, Name);
             }
 
             if (SelectedLocation == Location.TaskScheduler)
@@ -569,7 +564,7 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
                 taskTriggers.Add(trigger);
                 // The start date is passed through unchanged, so it defaults to the moment the
                 // view model was created.
-                autostartEntry = new TaskSchedulerEntry(ForAll ? StartUser.ForAllUsers : StartUser.CurrentUser, Name, "", true, ExePath, Parameter, AsAdmin, taskTriggers, StartDate);
+                autostartEntry = new TaskSchedulerEntry(ForAll ? StartUser.AllUsers : StartUser.ActualUser, Name, "", true, ExePath, Parameter, AsAdmin, taskTriggers, StartDate);
             }
             return autostartEntry;
         }

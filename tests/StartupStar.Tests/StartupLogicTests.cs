@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Win32;
+using StartupLogic;
+using Xunit;
+
+namespace StartupStar.Tests;
+
+[Collection("home")]
+public class StartupLogicTests
+{
+    private static readonly string RunKey = AutostartEntry.RegistryPathOfItem(AutorunType.UserRun, true);
+    private static readonly string DisabledRunKey = AutostartEntry.RegistryPathOfItem(AutorunType.UserRun, false);
+
+    private static IAutostartEntry Listed(string name) =>
+        new List<IAutostartEntry>(AutostartLogic.GetStartupEntries()).SingleOrDefault(e => e.Name == name);
+
+    private static object Value(string key, string name)
+    {
+        using (var k = Registry.CurrentUser.OpenSubKey(key))
+            return k?.GetValue(name);
+    }
+
+    [Fact]
+    public void RunValueIsListedAndMovesBetweenActiveAndDisabledKeyWithItsArguments()
+    {
+        var program = TestHome.ExistingProgram("tray.exe");
+        using (var key = Registry.CurrentUser.CreateSubKey(RunKey))
+            key.SetValue("Tray", "\"" + program + "\" -tray");
+
+        var entry = Listed("Tray");
+        Assert.Equal(program, entry.Path);
+        Assert.Equal("-tray", entry.Arguments);
+        Assert.Equal(Status.Active, entry.Status);
+        Assert.Equal(Location.Registry, entry.Location);
+
+        entry.ChangeStatus(Status.Deactive);
+        Assert.Null(Value(RunKey, "Tray"));
+        Assert.Equal("\"" + program + "\" -tray", Value(DisabledRunKey, "Tray"));
+        Assert.Equal(Status.Deactive, Listed("Tray").Status);
+
+        entry.ChangeStatus(Status.Active);
+        Assert.Null(Value(DisabledRunKey, "Tray"));
+        Assert.Equal("\"" + program + "\" -tray", Value(RunKey, "Tray"));
+
+        entry.Delete();
+        Assert.Null(Value(RunKey, "Tray"));
+        Assert.Null(Listed("Tray"));
+    }
+
+    [Fact]
+    public void CreatedRegistryEntryIsWrittenToTheUsersRunKey()
+    {
+        var program = TestHome.ExistingProgram("created.exe");
+
+        // As ItemViewModel.GetEntry and Update do it.
+        IAutostartEntry entry = RegistryEntry.CreateEntry(StartUser.ActualUser, program, "-min", "Created");
+        entry.Create();
+
+        Assert.Equal("\"" + program + "\" -min", Value(RunKey, "Created"));
+        Assert.Equal("-min", Listed("Created").Arguments);
+        Assert.Throws<ApplicationException>(() => entry.ChangeStatus(Status.Delayed));
+    }
+
+    [Fact]
+    public void TaskIsCreatedListedDelayedAndDeleted()
+    {
+        var program = TestHome.ExistingProgram("guard.exe");
+        var logon = new LogonTaskTrigger();
+        logon.SetDelay(TimeSpan.FromMinutes(1));
+
+        new TaskSchedulerEntry(StartUser.AllUsers, "Guard", "", true, program, "-minimized", true, new List<ITaskTrigger> { logon }, DateTime.Now).Create();
+
+        var task = (TaskSchedulerEntry)Listed("Guard");
+        Assert.Equal(Status.Delayed, task.Status);
+        Assert.Equal("-minimized", task.Arguments);
+        Assert.True(task.AsAdmin);
+        Assert.Equal(TimeSpan.FromMinutes(1), ((LogonTaskTrigger)task.GeTaskTrigger()).GetDelay());
+
+        task.ChangeStatus(Status.Deactive);
+        Assert.Equal(Status.Deactive, Listed("Guard").Status);
+
+        task.SetDelay(5);
+        task = (TaskSchedulerEntry)Listed("Guard");
+        Assert.Equal(Status.Delayed, task.Status);
+        Assert.Equal("PT5M", task.Time);
+
+        task.Delete();
+        Assert.Null(Listed("Guard"));
+    }
+
+    [Fact]
+    public void ScheduledTriggersAreKeptButOnlyBootAndLogonTasksAreListed()
+    {
+        var program = TestHome.ExistingProgram("weekly.exe");
+        var weekly = new WeeklyTaskTrigger();
+        weekly.SetDaysOfTheWeeks(TaskTriggerEnums.DaysOfTheWeek.Monday | TaskTriggerEnums.DaysOfTheWeek.Friday);
+
+        var entry = new TaskSchedulerEntry(StartUser.AllUsers, "Weekly", "", true, program, "", false, new List<ITaskTrigger> { weekly }, DateTime.Now);
+        entry.Create();
+
+        Assert.Equal(Status.Active, entry.Status);
+        Assert.Null(Listed("Weekly"));
+        var service = new TaskScheduler.TaskScheduler();
+        service.Connect(null, null, null, null);
+        var stored = (TaskScheduler.IWeeklyTrigger)service.GetFolder(@"\").GetTask("Weekly").Definition.Triggers.Cast<TaskScheduler.ITrigger>().Single();
+        Assert.Equal(0x22, stored.DaysOfWeek);
+        entry.Delete();
+    }
+}
