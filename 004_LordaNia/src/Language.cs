@@ -91,13 +91,13 @@ namespace LordaNia
         }
 
         /// <summary>
-        /// lang may be null or unrecognized; Init then falls back to the language chosen from the
-        /// system culture.
+        /// defaultLanguageCode may be null or unrecognized; Init then falls back to the language
+        /// chosen from the system culture.
         /// </summary>
-        public Language(string lang, IAbLog logger, string mainProjectName = null)
+        public Language(string defaultLanguageCode, IAbLog logger, string mainProjectName = null)
         {
             _logger = logger;
-            Init(lang, mainProjectName);
+            Init(defaultLanguageCode, mainProjectName);
         }
 
         public void Init(string language, string mainProjectName = null)

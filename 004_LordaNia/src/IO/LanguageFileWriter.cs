@@ -17,12 +17,6 @@ namespace LordaNia.IO
     public static class LanguageFileWriter
     {
         /// <summary>
-        /// Line breaks in values are replaced by this text before saving, so each value is written
-        /// on one line.
-        /// </summary>
-        private const string EncodedLineBreak = "&#x0A;";
-
-        /// <summary>
         /// Saves a new *.lang file to the file path of the language.
         /// </summary>
         /// <param name="language">Meta Information of Language</param>
@@ -41,12 +35,9 @@ namespace LordaNia.IO
                 // Empty values are left out of the file; a null value throws at Replace.
                 if (key.Value != string.Empty)
                 {
-                    // Environment.NewLine is replaced first so "\r\n" becomes one marker instead
-                    // of leaving a stray "\r".
-                    var value = key.Value.Replace(Environment.NewLine, EncodedLineBreak).Replace("\n", EncodedLineBreak);
                     // A translation key equal to the meta key throws here, since that key is
-                    // already added.
-                    rd.Add(key.Key, value);
+                    // already added. Line breaks stay in the value; the sorter keeps them.
+                    rd.Add(key.Key, key.Value.Replace(Environment.NewLine, "\n"));
                 }
             }
 
@@ -91,6 +82,9 @@ namespace LordaNia.IO
             {
                 if (element != meta)
                 {
+                    // XAML reads a line break in element text as a space unless told to keep it.
+                    if (element.Value.Contains("\n"))
+                        element.SetAttributeValue(XNamespace.Xml + "space", "preserve");
                     root.Add(element);
                 }
             }

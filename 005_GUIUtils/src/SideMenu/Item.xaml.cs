@@ -7,7 +7,6 @@ namespace GuiUtils.SideMenu
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.ComponentModel;
-    using Microsoft.Expression.Controls;
 
     /// <summary>
     /// Interaction logic for Item.xaml

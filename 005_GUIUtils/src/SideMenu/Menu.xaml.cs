@@ -4,7 +4,6 @@ namespace GuiUtils.SideMenu
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using Microsoft.Expression.Controls;
 
     /// <summary>
     /// Interaction logic for Menu.xaml

@@ -145,6 +145,12 @@ namespace PritaNix.Controls.Panels
 
         private void UpdateView()
         {
+            // Held slide animations would mask the positions and widths set here.
+            _startPositionDummy.BeginAnimation(WidthProperty, null);
+            _stopPositionDummy.BeginAnimation(WidthProperty, null);
+            _canvas.BeginAnimation(LeftProperty, null);
+            if (_canvas.Children.Count > 0)
+                _canvas.Children[0].BeginAnimation(LeftProperty, null);
             _startPositionDummy.SetValue(WidthProperty, GetFirstMaxWidth());
             _stopPositionDummy.SetValue(WidthProperty, GetLastMaxWidth());
             if (_canvas.Children.Count > 0)

@@ -532,6 +532,9 @@ namespace PritaNix.Controls.Panels {
         /// </summary>
         private void SlideIn(UIElement element, Direction direction, int time)
         {
+            // A held slide-out animation would mask the start position set below.
+            element.BeginAnimation(TopProperty, null);
+            element.BeginAnimation(LeftProperty, null);
             Show(element);
             DoubleAnimation animation =
                 new DoubleAnimation { EasingFunction = EasingFunction, Duration = new Duration(new TimeSpan(0, 0, 0, 0, time))};

@@ -89,8 +89,8 @@ namespace PritaNix.Controls.Panels
         }
 
         /// <summary>
-        /// The returned value is used as the Z-index, so a higher value is drawn on top. Only
-        /// Background is used here, which puts an outgoing view under the incoming one.
+        /// The returned value is used as the Z-index, so a higher value is drawn on top. An outgoing
+        /// view goes to Background and the incoming one to Foreground, so it slides in over it.
         /// </summary>
         private static int GetPostion(Position position)
         {
@@ -216,6 +216,7 @@ namespace PritaNix.Controls.Panels
             element.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
 
             Show(element);
+            SetZIndex(element, GetPostion(Position.Foreground));
 
             var storyBoard = new DoubleAnimation
             {

@@ -19,7 +19,7 @@ namespace PritaNix.Controls.Slider
 
         public static readonly DependencyProperty TotalMediaLengthProperty = DependencyProperty.Register(
             nameof(TotalMediaLength), typeof(TimeSpan),
-            typeof(SmoothSlider), new PropertyMetadata(null)
+            typeof(SmoothSlider), new PropertyMetadata(TimeSpan.Zero)
          );
         public TimeSpan TotalMediaLength
         {

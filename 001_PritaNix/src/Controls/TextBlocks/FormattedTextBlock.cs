@@ -267,7 +267,8 @@ namespace PritaNix.Controls.TextBlocks
             {
                 // Whilst not being wrapped in text - it is not valid XML if anything contains markup characters
                 // such as the ampersand so Xml Parsing will throw an exception;
-                items.Enqueue(new FormattedTextItem(newText, textBlock.FontWeight >= FontWeights.Bold, textBlock.FontStyle == FontStyles.Italic,
+                // The text is shown as written, so the escapes added for parsing are undone.
+                items.Enqueue(new FormattedTextItem(System.Net.WebUtility.HtmlDecode(newText), textBlock.FontWeight >= FontWeights.Bold, textBlock.FontStyle == FontStyles.Italic,
                     textBlock.TextDecorations.Any(td => td.Location == TextDecorationLocation.Underline)));
             }
 

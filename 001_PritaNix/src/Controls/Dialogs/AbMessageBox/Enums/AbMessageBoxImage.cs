@@ -1,0 +1,9 @@
+namespace PritaNix.Controls.Dialogs.AbMessageBox.Enums
+{
+    public enum AbMessageBoxImage
+    {
+        None,
+        Information,
+        Error
+    }
+}
