@@ -1,7 +1,6 @@
 using AbAnalytics;
 using AbBugReporter;
 using AbCommons;
-using AbCommons.Extensions;
 using AbCommons.Helper;
 using AbCommons.Interfaces;
 using AbCommons.Models;
@@ -15,7 +14,6 @@ using MinoDor.Model.LicenseScreen;
 using MinoDor.Model.Pricing.Remote;
 using MinoDor.Model.TipScreen;
 using MinoDor.Model.TrialScreen;
-using MinoDor.Resources;
 using MinoDor.View.Controls.LicenseNotification;
 using MinoDor.View.Controls.LicenseScreen;
 using MinoDor.View.Controls.TipScreen;
@@ -28,10 +26,7 @@ using AbLog.Commons.Enumerations;
 using AbLog.Commons.Interfaces;
 using AbLog;
 using AbNotification.Interface;
-using AbNotification.Model.Positions;
-using AbNotification.Model.Settings;
 using AbNotification;
-using PrinoTia.Extensions;
 using PrinoTia.Model.Enums;
 using PrinoTia;
 using AbTelemetry;
@@ -172,6 +167,9 @@ namespace MinoDor
             Log?.Info("Settings initialized");
 
             InitializeLanguage(Settings.Language, Log);
+
+            if (_settingsImportFailed)
+                PritaNix.Controls.Dialogs.AbMessageBox.AbMessageBox.Show(Language.GetTranslation("MinoDor.SettingsImportExport.Import.Error.LoadOldSetting"), Language.GetTranslation("MinoDor.SettingsImportExport.Import.Error"), MessageBoxButton.OK, AbMessageBoxImage.Error);
 
             InitializeTelemetry(AppInformation, Language?.SelectedLanguage, Log);
 
@@ -607,9 +605,12 @@ namespace MinoDor
                     Log?.Error("Error while restoring settings backup after import failed");
                 }
 
-                PritaNix.Controls.Dialogs.AbMessageBox.AbMessageBox.Show(Language.GetTranslation("MinoDor.SettingsImportExport.Import.Error.LoadOldSetting"), Language.GetTranslation("MinoDor.SettingsImportExport.Import.Error"), MessageBoxButton.OK, AbMessageBoxImage.Error);
+                // Shown once the language exists (AbstractApplication_Startup).
+                _settingsImportFailed = true;
             }
         }
+
+        private bool _settingsImportFailed;
 
         protected virtual List<string> ProvideFilesForSettingsExport()
         {
@@ -815,7 +816,7 @@ namespace MinoDor
         /// after registration. This is async void, so the caller's Shutdown runs without waiting
         /// for it.
         /// </summary>
-        protected virtual async void OnTestRegistrationMode()
+        protected virtual async Task OnTestRegistrationMode()
         {
             AppInformation.Features.LiteRegistration = true;
             AppInformation.Purpose = Purpose.B2C;
@@ -927,8 +928,8 @@ namespace MinoDor
 
                 if (TestRegistrationMode)
                 {
-                    OnTestRegistrationMode();
-                    Current?.Shutdown();
+                    // The application ends once the test registration has finished.
+                    OnTestRegistrationMode().ContinueWith(t => Current?.Dispatcher.Invoke(() => Current.Shutdown()));
                     return false;
                 }
                 else
@@ -1322,7 +1323,8 @@ namespace MinoDor
         protected virtual async void HandleException(Exception ex)
         {
             Log?.Error("UNHANDLED EXCEPTION: " + ex.ToString());
-            await Log?.Flush();
+            if (Log != null)
+                await Log.Flush();
 
             var report = AbBugReporter.BugReporter.CreateBugReport(AppInformation, ex,
                 Log?.FetchBufferedLogItems(), PrinoTiaFacade.GetUserEmail(), PrinoTiaFacade.GetUserId(), Language?.SelectedLanguage?.LanguageName);

@@ -312,10 +312,8 @@ namespace MinoDor.Helper
             // Create settings export meta data file
             var metaData = new SettingsExportMetaData(appInfo.Version, appInfo.AppId);
             var json = JsonSerializer.Serialize(metaData);
-            // Writes a temporary file relative to the current working directory, so the process
-            // needs write access there.
-            File.WriteAllText("SettingsMetaData.json", json);
-            archive.CreateEntryFromFile("SettingsMetaData.json", "SettingsMetaData.json");
+            using (var writer = new StreamWriter(archive.CreateEntry("SettingsMetaData.json").Open()))
+                writer.Write(json);
         }
 
         /// <summary>

@@ -29,7 +29,8 @@ public class SettingsExportImportConfiguration
     {
         VersionCompatibility = versionCompatibility;
 
-        Folders = folders;
-        Files = files;
+        // A null argument keeps the default, an empty list.
+        Folders = folders ?? Folders;
+        Files = files ?? Files;
     }
 }

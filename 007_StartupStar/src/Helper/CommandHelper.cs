@@ -1,5 +1,6 @@
 namespace StartupStar.Helper
 {
+    using MinoDor.ViewModel.Commands;
     using ViewModel.Commands;
 
     /// <summary>

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using AbLog.Commons.Interfaces;
 
-namespace AbCommons.Extensions
+namespace AbCommons.Extensions.System.Threading.Tasks
 {
+    using global::System.Threading.Tasks;
+
     public static class AggregateExceptionExtensions
     {
         /// <summary>The innermost exceptions of a possibly nested AggregateException.</summary>
@@ -14,11 +16,6 @@ namespace AbCommons.Extensions
             return exception?.Flatten().InnerExceptions.ToList() ?? new List<Exception>();
         }
     }
-}
-
-namespace AbCommons.Extensions.System.Threading.Tasks
-{
-    using global::System.Threading.Tasks;
 
     public static class TaskExtensions
     {

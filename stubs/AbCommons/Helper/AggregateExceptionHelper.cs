@@ -1,7 +1,7 @@
 // Stand-in for the maker's AbCommons.Helper.AggregateExceptionHelper (older name: AlbeLix.Helper).
 using System;
 using System.Collections.Generic;
-using AbCommons.Extensions;
+using AbCommons.Extensions.System.Threading.Tasks;
 
 namespace AbCommons.Helper
 {

@@ -27,7 +27,7 @@ namespace AbCommons.Models
         public double Version { get; set; }
         public string VersionString { get; set; }
         public int Year { get; set; }
-        public int BuildNumber { get; set; }
+        public string BuildNumber { get; set; }
         public string PromoTag { get; set; }
         public Purpose Purpose { get; set; }
         public bool DebugMode { get; set; }

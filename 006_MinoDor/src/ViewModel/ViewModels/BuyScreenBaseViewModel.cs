@@ -2,12 +2,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using AbCommons.Commands;
 using AbCommons.Helper;
-using LordaNia.Commons.Interfaces;
 using MinoDor.Helper;
 using AbLog.Commons.Interfaces;
 using MinoDor.Model;
 using MinoDor.Model.Pricing.Remote.Enums;
-using DrabeRex;
+using AbTelemetry;
 
 namespace MinoDor.ViewModel.ViewModels;
 
@@ -89,7 +88,7 @@ public abstract class BuyScreenBaseViewModel : PriceInformationBaseViewModel
 
     protected override void Buy(object obj)
     {
-        DrabeRexFacade.AddLocalEventTelemetry("limitation_screens", TelemetryClickEventAction, TelemetryEventLabel);
+        AbTelemetryFacade.AddLocalEventTelemetry("limitation_screens", TelemetryClickEventAction, TelemetryEventLabel);
         if (!string.IsNullOrEmpty(_baseParameter.OverrideWebsiteLink))
         {
             InternetHelper.OpenUrl(_baseParameter.OverrideWebsiteLink);
@@ -97,7 +96,7 @@ public abstract class BuyScreenBaseViewModel : PriceInformationBaseViewModel
         else
         {
             var url = DiscountAndUrlHelper.GetOfferUrl(_baseParameter.AppInformation,
-                _trialDialogType, springChecksum: -1);
+                _trialDialogType, daysLeft: -1);
             if (!string.IsNullOrEmpty(url))
             {
                 InternetHelper.OpenUrl(url);

@@ -1,8 +1,7 @@
-using LordaNia.Commons.Interfaces;
 using MinoDor.Model.FreeScreen;
 using AbLog.Commons.Interfaces;
 using MinoDor.Model.Pricing.Remote.Enums;
-using DrabeRex;
+using AbTelemetry;
 
 namespace MinoDor.ViewModel.ViewModels;
 

@@ -1,13 +1,13 @@
 using System.Windows;
 using System.Windows.Input;
-using BelraRel.ViewModel.ViewModels;
+using AbNotification.ViewModel.ViewModels;
 using AbCommons.Commands;
 using AbCommons.Helper;
 using AbLog.Commons.Interfaces;
 using MinoDor.Helper;
 using MinoDor.Model.LicenseScreen;
 using MinoDor.Model.Pricing.Remote.Enums;
-using DrabeRex;
+using AbTelemetry;
 
 namespace MinoDor.ViewModel.ViewModels;
 
@@ -46,7 +46,7 @@ public class LicenseNotificationViewModel : NotificationViewModel
 
     private void OnBuy(object obj)
     {
-        DrabeRexFacade.AddLocalEventTelemetry("limitation_screens", "license_clicked", false);
+        AbTelemetryFacade.AddLocalEventTelemetry("limitation_screens", "license_clicked", false);
 
         if (!string.IsNullOrEmpty(_parameter.OverrideWebsiteLink))
         {
@@ -54,8 +54,9 @@ public class LicenseNotificationViewModel : NotificationViewModel
         }
         else
         {
+            // The licence offer, as on the licence screen.
             var url = DiscountAndUrlHelper.GetOfferUrl(_parameter.AppInformation,
-                Dialog.TrialExpiredSpecialOffer, springChecksum: -1);
+                DaysLeft > 0 ? Dialog.LicenseWithin : Dialog.LicenseExpired, DaysLeft);
             if (!string.IsNullOrEmpty(url))
             {
                 InternetHelper.OpenUrl(url);

@@ -164,7 +164,7 @@ namespace MinoDor.ViewModel.ViewModels
             {
                 // The dialog kind must match the one used in RetrievePriceInformation so the
                 // opened page matches the price shown.
-                string url = DiscountAndUrlHelper.GetOfferUrl(_parameter.AppInformation, DaysLeft > 0 ? Dialog.LicenseExpiresSoon : (FirstTimeDiscount ? Dialog.LicenseExpiredFirstTime : Dialog.LicenseExpired), DaysLeft);
+                string url = DiscountAndUrlHelper.GetOfferUrl(_parameter.AppInformation, DaysLeft > 0 ? Dialog.LicenseWithin : (FirstTimeDiscount ? Dialog.LicenseExpiredSpecialOffer : Dialog.LicenseExpired), DaysLeft);
 
                 if (!string.IsNullOrEmpty(url))
                 {
@@ -213,7 +213,7 @@ namespace MinoDor.ViewModel.ViewModels
                         // there is no plus version.
                         if (_priceInformationResponse != null && !_priceInformationResponse.HasPlusVersion)
                         {
-                            _offerPriceInformationResponse = await DiscountAndUrlHelper.GetOfferPriceInformationAsync(_parameter.AppInformation, DaysLeft > 0 ? Dialog.LicenseExpiresSoon : (FirstTimeDiscount ? Dialog.LicenseExpiredFirstTime : Dialog.LicenseExpired));
+                            _offerPriceInformationResponse = await DiscountAndUrlHelper.GetOfferPriceInformationAsync(_parameter.AppInformation, DaysLeft > 0 ? Dialog.LicenseWithin : (FirstTimeDiscount ? Dialog.LicenseExpiredSpecialOffer : Dialog.LicenseExpired));
                         }
                     }
                     catch (Exception ex)

@@ -19,7 +19,7 @@ namespace MinoDor.ViewModel.ViewModels
         /// The dialog type is fixed in the base constructor, so the flag cannot change after
         /// construction.
         /// </summary>
-        public TrialOverScreenViewModel(TrialScreenParameter parameter, IAbLog log = null, bool firstTimeDiscount = false) : base(parameter, firstTimeDiscount ? Dialog.TrialExpiredFirstTime : Dialog.TrialExpired, log)
+        public TrialOverScreenViewModel(TrialScreenParameter parameter, IAbLog log = null, bool firstTimeDiscount = false) : base(parameter, firstTimeDiscount ? Dialog.TrialExpiredSpecialOffer : Dialog.TrialExpired, log)
         {
             TelemetryClickEventAction = firstTimeDiscount ? "trial_over_firsttime_clicked" : "trial_over_clicked";
             TelemetryShownEventAction = firstTimeDiscount ? "trial_over_firsttime_shown" : "trial_over_shown";

@@ -21,7 +21,7 @@ namespace MinoDor.ViewModel.ViewModels
         protected virtual string _featureIntroKey => "MinoDor.TrialScreen.FeatureIntroTemplate";
 
         public Visibility DayLimitationVisibility => Visibility.Visible;
-        public TrialFeatureState FeatureState => DaysLeft > 0 ? TrialFeatureState.Running : TrialFeatureState.Over;
+        public TrialFeatureState FeatureState => DaysLeft > 0 ? TrialFeatureState.Active : TrialFeatureState.Inactive;
         public int MaxDays => _parameter.MaxDays;
         public string MaxDaysText => string.Format(Language.GetTranslation("MinoDor.TrialScreen.MaxDaysTemplate"), MaxDays);
         public int DaysLeft => _parameter.DaysLeft;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using BelraRel.Core.EventHandlers.EventArgs;
 using StartupStar.ViewModel.ViewModels;
 
 namespace StartupStar.View.Views

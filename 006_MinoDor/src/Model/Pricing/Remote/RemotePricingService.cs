@@ -1,6 +1,7 @@
 using AbCommons.Helper;
 using AbCommons.Models;
 using AbCommons.Models.Remote.Enums;
+using AbCommons.Models.Remote.Interfaces;
 using AbCommons.Models.Remote.Models;
 using MinoDor.Model.Pricing.Remote.Enums;
 using MinoDor.Model.Pricing.Remote.Interfaces;

@@ -4,7 +4,7 @@ using MinoDor.Model.LicenseScreen;
 using MinoDor.ViewModel.ViewModels;
 using AbCommons.Helper;
 using AbLog.Commons.Interfaces;
-using DrabeRex;
+using AbTelemetry;
 
 namespace MinoDor.View.Controls.LicenseScreen;
 
@@ -40,6 +40,6 @@ public partial class LicenseScreenWindow : Window
     private void LicenseScreen_OnLoaded(object sender, RoutedEventArgs e)
     {
         WindowHelper.ResizeToContent(this, LicenseScreen);
-        DrabeRexFacade.AddLocalEventTelemetry("limitation_screens", _licenseScreenViewModel.FirstTimeDiscount ? "license_firsttime_shown" : "license_shown", true);
+        AbTelemetryFacade.AddLocalEventTelemetry("limitation_screens", _licenseScreenViewModel.FirstTimeDiscount ? "license_firsttime_shown" : "license_shown", true);
     }
 }

@@ -1,6 +1,6 @@
 using MinoDor.Model.TipScreen;
 using MinoDor.ViewModel.ViewModels;
-using DrabeRex;
+using AbTelemetry;
 using AbCommons.Helper;
 using AbLog.Commons.Interfaces;
 using System;
@@ -40,6 +40,6 @@ public partial class TipScreenWindow : Window
     private void TipScreen_OnLoaded(object sender, RoutedEventArgs e)
     {
         WindowHelper.ResizeToContent(this, TipScreen);
-        DrabeRexFacade.AddLocalEventTelemetry("limitation_screens", "tip_shown", true);
+        AbTelemetryFacade.AddLocalEventTelemetry("limitation_screens", "tip_shown", true);
     }
 }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using AbCommons;
+using ByteSizeLib;
 using AbCommons.Commands;
 using AbCommons.Extensions.System.Threading.Tasks;
 using AbCommons.Helper;
@@ -630,17 +631,19 @@ public abstract class SettingsViewModelBase : BaseViewModel
 
     /// <summary>
     /// Checks the flags in a fixed order and returns on the first one set, so a combined value is
-    /// decided by the earliest match. SameMajor wins over Newer, Older, ExactSame and All. For
-    /// example, SameMajor | All with settings 2.4 and app 3.1 returns false and never reaches All.
+    /// decided by the earliest match: All accepts every version, then SameMajor wins over Newer,
+    /// Older and ExactSame.
     /// </summary>
     protected virtual Boolean CheckVersionCompatiblity(VersionCompatibility versionCompatibility, Double settingsVersion, Double currentAppVersion)
     {
+        if (versionCompatibility.HasFlag(VersionCompatibility.All))
+        {
+            return true;
+        }
         if (versionCompatibility.HasFlag(VersionCompatibility.SameMajor))
         {
-            // Convert.ToInt32 rounds to the nearest integer rather than truncating, and ties go to
-            // the even number. So 2.4 and 2.6 give 2 and 3 and count as different majors, while
-            // 2.5 and 1.5 both become 2.
-            return Convert.ToInt32(settingsVersion) == Convert.ToInt32(currentAppVersion);
+            // The major version is the whole part: 2.4 and 2.6 are both 2.
+            return Math.Floor(settingsVersion) == Math.Floor(currentAppVersion);
         }
         if (versionCompatibility.HasFlag(VersionCompatibility.Newer))
         {
@@ -658,11 +661,6 @@ public abstract class SettingsViewModelBase : BaseViewModel
             // identical double.
             return settingsVersion == currentAppVersion;
         }
-        if (versionCompatibility.HasFlag(VersionCompatibility.All))
-        {
-            return true;
-        }
-
         // No recognised flag is set, so the settings are rejected.
         return false;
     }

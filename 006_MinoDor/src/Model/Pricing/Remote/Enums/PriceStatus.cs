@@ -13,7 +13,7 @@ namespace MinoDor.Model.Pricing.Remote.Enums
         Ready = 200,
         Unauthorized = 403,
         ProductNotFound = 404,
-        TooManyRequests = 423,
+        TooManyRequests = 429,
         ServerError = 500,
         ServerMaintenance = 503
     }

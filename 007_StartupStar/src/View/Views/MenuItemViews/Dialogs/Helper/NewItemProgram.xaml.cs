@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using AbCommons.Commands;
 using AbCommons.Interfaces;
 using MinoDor;
-using AbNotification.Communication;
 
 namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using AbCommons.Helper;
 
-namespace StartupStar.ViewModel.Commands
+namespace MinoDor.ViewModel.Commands
 {
     public class ShowApplicationCommand : ICommand
     {
