@@ -7,7 +7,6 @@ using StartupStar.Controller.RegistryMonitor;
 using StartupStar.Helper;
 using StartupStar.Model;
 using StartupStar.Model.Enum;
-using StartupStar.Model.EventHandler;
 using StartupStar.ViewModel.ViewModels;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.Firewall;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;

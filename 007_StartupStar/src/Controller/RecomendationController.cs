@@ -5,6 +5,7 @@ using StartupStar.ViewModel;
 using StartupStar.ViewModel.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,8 +29,10 @@ namespace StartupStar.Controller
         /// </summary>
         static object Lock = new object();
 
-        static readonly string getProgramURL = "https://recommendations-api.example/programs?access_token=YOUR_ACCESS_TOKEN";
-        static string sendProgramURL = "https://recommendations-api.example/startupapps?version={0}";
+        /// <summary>App settings "StartupStar.RecommendationServer" (default: the server replacement on this machine) and "StartupStar.RecommendationToken".</summary>
+        static readonly string serverURL = ConfigurationManager.AppSettings["StartupStar.RecommendationServer"] ?? "http://localhost:5081/";
+        static readonly string getProgramURL = serverURL + "programs?access_token=" + ConfigurationManager.AppSettings["StartupStar.RecommendationToken"];
+        static string sendProgramURL = serverURL + "startupapps?version={0}";
 
         /// <summary>
         /// The first use of any member starts a background fetch, so lookups may return "" until it
@@ -83,7 +86,7 @@ namespace StartupStar.Controller
 
             // Runs after the task finishes, on the caller's context, so the view reloads with the
             // new data.
-            DataViewModel.Reload(null);
+            DataViewModel.Reload();
         }
 
         /// <summary>
@@ -133,7 +136,7 @@ namespace StartupStar.Controller
                         // The app version string fills the placeholder in the query.
                         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(String.Format(sendProgramURL, MinoDor.AbstractApplication.AppInformation.VersionString));
 
-                        request.Accept = "application / json";
+                        request.Accept = "application/json";
                         request.ContentType = "application/json";
                         request.Method = "POST";
                         using (StreamWriter streamWriter = new StreamWriter(request.GetRequestStream()))

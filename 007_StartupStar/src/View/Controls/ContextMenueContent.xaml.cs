@@ -19,7 +19,7 @@ namespace StartupStar.View.Controls
         /// </summary>
         private void ButtonAktivieren_OnMouseLeave(object sender, MouseEventArgs e)
         {
-            (DataContext as StartItemViewModel).MouseisOverActivate = false;
+            (DataContext as StartItemViewModel).MouseIsOverActivate = false;
             // Closes both the tooltip popup and the shared arrow, since one arrow serves all four
             // buttons.
             PopupAktivierenButton.IsOpen = false;
@@ -28,7 +28,7 @@ namespace StartupStar.View.Controls
 
         private void ButtonAktivieren_OnMouseEnter(object sender, MouseEventArgs e)
         {
-            (DataContext as StartItemViewModel).MouseisOverActivate = true;
+            (DataContext as StartItemViewModel).MouseIsOverActivate = true;
             PopupAktivierenButton.IsOpen = true;
             // The shared arrow moves to whichever button the pointer is over.
             PopupArrowLeft.PlacementTarget = ButtonAktivieren;
@@ -39,7 +39,7 @@ namespace StartupStar.View.Controls
         {
             // Only this handler checks the DataContext type before setting the flag.
             if (DataContext is StartItemViewModel)
-                (DataContext as StartItemViewModel).MouseisOverBlock = false;
+                (DataContext as StartItemViewModel).MouseIsOverBlock = false;
 
             PopupBlockierenButton.IsOpen = false;
             PopupArrowLeft.IsOpen = false;
@@ -47,7 +47,7 @@ namespace StartupStar.View.Controls
 
         private void ButtonBlockieren_OnMouseEnter(object sender, MouseEventArgs e)
         {
-            (DataContext as StartItemViewModel).MouseisOverBlock = true;
+            (DataContext as StartItemViewModel).MouseIsOverBlock = true;
             PopupBlockierenButton.IsOpen = true;
             PopupArrowLeft.PlacementTarget = ButtonBlockieren;
             PopupArrowLeft.IsOpen = true;
@@ -55,14 +55,14 @@ namespace StartupStar.View.Controls
 
         private void ButtonDeaktivieren_OnMouseLeave(object sender, MouseEventArgs e)
         {
-            (DataContext as StartItemViewModel).MouseisOverDeactivate = false;
+            (DataContext as StartItemViewModel).MouseIsOverDeactivate = false;
             PopupDeaktivierenButton.IsOpen = false;
             PopupArrowLeft.IsOpen = false;
         }
 
         private void ButtonDeaktivieren_OnMouseEnter(object sender, MouseEventArgs e)
         {
-           (DataContext as StartItemViewModel).MouseisOverDeactivate = true;
+           (DataContext as StartItemViewModel).MouseIsOverDeactivate = true;
             PopupDeaktivierenButton.IsOpen = true;
             PopupArrowLeft.PlacementTarget = ButtonDeaktivieren;
             PopupArrowLeft.IsOpen = true;

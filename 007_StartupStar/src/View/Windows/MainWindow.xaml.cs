@@ -41,9 +41,6 @@ namespace StartupStar.View.Windows
 
             var itemActivateDeactivate = LanguageHelper.GetString("Firewall.EnableFirewall");
             _activateFirewall = new MenuItem(itemActivateDeactivate);
-            // Starts hidden; FirewallVM_PropertyChanged switches between the enable and pause
-            // items when ActiveFirewall changes.
-            _activateFirewall.Visible = false;
             _activateFirewall.Click += ItemActivate_Click;
 
             _pauseFirewall = new MenuItem(LanguageHelper.GetString("Firewall.DisableFirewall"));
@@ -74,6 +71,23 @@ namespace StartupStar.View.Windows
             _contextMenu = new ContextMenu(new MenuItem[] { itemOpen, _activateFirewall, _pauseFirewall, itemClose });
 
             WindowNotifyIcon.ContextMenu = _contextMenu;
+            ShowFirewallMenuItems();
+        }
+
+        /// <summary>
+        /// Enable while the guard is off, Pause while it is on.
+        /// </summary>
+        private void ShowFirewallMenuItems()
+        {
+            bool active = (DataContext as MainViewModel)?.MDataViewModel.MFirewallViewModel.ActiveFirewall == true;
+            _activateFirewall.Visible = !active;
+            _pauseFirewall.Visible = active;
+        }
+
+        private void ViewMenu_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (DataContext is MainViewModel mainViewModel)
+                mainViewModel.ActualView = ViewMenu.SelectedIndex == ViewMenu.Items.Count - 1 ? Model.Enum.VisibleView.Settings : Model.Enum.VisibleView.Normal;
         }
 
         private void ItemOpen_Click(object sender, EventArgs e)
@@ -253,6 +267,7 @@ namespace StartupStar.View.Windows
             {
                 // Keeps the tray menu's enable and pause items in step with the watchdog state.
                 mainViewModel.MDataViewModel.MFirewallViewModel.PropertyChanged += FirewallVM_PropertyChanged;
+                ShowFirewallMenuItems();
             }
         }
 
@@ -260,16 +275,7 @@ namespace StartupStar.View.Windows
         {
             if (e.PropertyName == "ActiveFirewall")
             {
-                if (sender is FirewallViewModel fireWallVM && fireWallVM.ActiveFirewall)
-                {
-                    _activateFirewall.Visible = false;
-                    _pauseFirewall.Visible = true;
-                }
-                else
-                {
-                    _activateFirewall.Visible = true;
-                    _pauseFirewall.Visible = false;
-                }
+                ShowFirewallMenuItems();
             }
         }
     }

@@ -1,4 +1,3 @@
-using MinoDor.Views.HelperViews.StartView;
 using StartupStar.Controller;
 using StartupStar.ViewModel.ViewModels;
 using System.Windows;

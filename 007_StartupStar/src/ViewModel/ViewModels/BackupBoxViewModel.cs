@@ -6,7 +6,6 @@ using LordaNia;
 using LordaNia.Model;
 using AbNotification;
 using AbNotification.Interface;
-using PrinoTia.Serializable;
 using StartupStar.Controller;
 using StartupStar.Helper;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.BackupCenter;
@@ -102,7 +101,7 @@ namespace StartupStar.ViewModel.ViewModels
         public bool RestoreFromStart
         {
             get => !_restoreFromDate;
-            set => SetProperty(ref _restoreFromDate, value);
+            set => SetProperty(ref _restoreFromDate, !value);
         }
 
         public bool RestorFromDate

@@ -16,7 +16,6 @@ using AbCommons.ViewModels;
 using MinoDor;
 using MinoDor.Helper;
 using PritaNix.Controls.Dialogs.AbMessageBox;
-using PritaNix.Helper;
 using LordaNia;
 using LordaNia.Model;
 using AbLog.Commons.Interfaces;
@@ -30,6 +29,7 @@ using StartupStar.Helper;
 using StartupStar.Model;
 using StartupStar.Resources.Images;
 using StartupStar.View.Views.MenuItemViews.Dialogs;
+using StartupStar.ViewModel.ViewModels.HelperViewModels;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
 
 public class DataViewModel : BaseViewModel
@@ -347,7 +347,7 @@ public class DataViewModel : BaseViewModel
     {
         // When monitoring is off or paused, nothing is compared and the baseline is not refreshed
         // either.
-        if (This.MFirewallViewModel.FirewallStatus == FirewallStatus.OFF || (This.MFirewallViewModel.FirewallStatus == FirewallStatus.Paused)) return;
+        if (This.MFirewallViewModel.FirewallStatus == FirewallStatus.Disabled || (This.MFirewallViewModel.FirewallStatus == FirewallStatus.Paused)) return;
         FirewallController.CheckForNewItems();
 
         // The snapshot is saved after the check, so entries found by the check become part of the
@@ -494,7 +494,7 @@ public class DataViewModel : BaseViewModel
             entriesForRecommendation.Add(itemViewModel.AutostartEntry);
         }
 
-        RecommendationController.UpdateProgramsOnServer(entriesForRecommendation);
+        RecomendationController.UpdateProgramsOnServer(entriesForRecommendation);
         // This is dereferenced here without the null check used above.
         This.UpdateSeries();
     }

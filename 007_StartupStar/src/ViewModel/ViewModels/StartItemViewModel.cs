@@ -10,6 +10,7 @@ using StartupStar.Resources.Images;
 using StartupStar.View.Controls.General;
 using StartupStar.View.Views.MenuItemViews.Dialogs;
 using StartupStar.Helper;
+using StartupStarLogic;
 using StartupStar.Controller;
 using StartupStar.Model.Enum;
 using System;
@@ -44,7 +45,7 @@ namespace StartupStar.ViewModel.ViewModels
                     // FileInfo throws on illegal path characters or a null path. The catch turns
                     // any such failure into an empty recommendation, so the binding never faults.
                     FileInfo file = new FileInfo(AutostartEntry.Path.Replace("\"", ""));
-                    return RecommendationController.GetRecommendation(AutostartEntry.Name, file.Name + " " + AutostartEntry.Arguments);
+                    return RecomendationController.GetRecomandation(AutostartEntry.Name, file.Name + " " + AutostartEntry.Arguments);
                 }
                 catch
                 {
@@ -270,7 +271,7 @@ namespace StartupStar.ViewModel.ViewModels
             {
                 // Delay is only offered for the remaining types, such as boot and logon tasks.
                 // Folder, registry, file and time-based tasks give false.
-                if (_startTyp == StartType.AutoStart || _startTyp == StartType.Registry || _startTyp == StartType.File || _startTyp == StartType.TaskDaily || _startTyp == StartType.TaskWeekly || _startTyp == StartType.TaskMonthly)
+                if (_startTyp == StartType.AutoStart || _startTyp == StartType.Registry || _startTyp == StartType.Undefined || _startTyp == StartType.TaskDaily || _startTyp == StartType.TaskWeekly || _startTyp == StartType.TaskMonthly)
                 {
                     return false;
                 }
@@ -748,7 +749,7 @@ namespace StartupStar.ViewModel.ViewModels
 
         public bool IsHiddenByDefault()
         {
-            if (StartType == StartType.File || Status == Status.Delete || Status == Status.Block)
+            if (StartType == StartType.Undefined || Status == Status.Delete || Status == Status.Block)
             {
                 return true;
             }

@@ -184,9 +184,8 @@ namespace StartupStar.View.Controls.General
                 }
             }
 
-            // Checks ActualWidth for both directions; a collapsed vertical panel with non-zero
-            // width stays visible.
-            if (dock.ActualWidth == 0)
+            // A panel animated to zero size in its direction is collapsed.
+            if ((AnimationDirection == Direction.Vertikal ? dock.Height : dock.Width) == 0)
             {
                 dock.Visibility = Visibility.Collapsed;
             }

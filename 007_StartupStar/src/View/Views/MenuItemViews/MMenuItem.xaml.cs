@@ -2,21 +2,14 @@ using AbCommons.Commands;
 using MinoDor;
 using log4net;
 using StartupStar.ViewModel.ViewModels;
-using StartupStar.ViewModel.ViewModels.Helper;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using StartupStar.ViewModel.ViewModels.StartItemHelper;
-using StartupStar.View.Views.GeneralViews;
 using LordaNia;
 using StartupStar.View.Controls.General;
-using StartupStar.View.Controls.Triggers;
-using StartupStar.Model.Repository;
-using StartupStar.Model.Model;
-using StartupStar.Properties;
 
 namespace StartupStar.View.Views.MenuItemViews
 {

@@ -3,10 +3,7 @@ using AbCommons.Commands;
 using StartupStar.ViewModel.ViewModels;
 using log4net;
 using MinoDor;
-using StartupStar.ViewModel.ViewModels.Helper;
 using StartupStar.View.Controls.General;
-using StartupStar.View.Controls.Triggers;
-using StartupStar.Properties;
 using LordaNia;
 
 namespace StartupStar.View.Views.MenuItemViews

@@ -3,22 +3,10 @@ using AbCommons.Interfaces;
 using MinoDor;
 using StartupStar.ViewModel.ViewModels;
 using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
-using StartupStar.Model.Model;
 using log4net;
-using StartupStar.Model.Repository;
 using System.Windows;
 using System.Windows.Controls;
 using StartupStar.View.Controls.General;
-using StartupStar.View.Controls.Advanced;
-using StartupStar.View.Helper.Dynamic;
-using StartupStar.View.Helper.Layout;
-using StartupStar.View.Controls.Basics;
-using StartupStar.View.Controls.Triggers;
-using StartupStar.Properties;
-using StartupStar.View.Controls.StartArt;
-using StartupStar.Model.Utils.StartItem;
-using StartupStar.Helper.StartItem;
-using StartupStar.Model.Utils.StartArt;
 using System.Xml.Serialization;
 using System.Text.Encodings.Web;
 using LordaNia;
@@ -51,7 +39,7 @@ namespace StartupStar.View.Views.MenuItemViews.Dialogs
 				// filter them out.
 				foreach (UIElement child in MenuContentPanel.Children)
 				{
-					viewModel.Panels.Add(child as Panel);
+					viewModel.Panels.Add(child as FrameworkElement);
 				}
 			}
 		}

@@ -22,7 +22,7 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
 
         public Viewbox ExamplePanel;
         private bool _newItem = true;
-        public List<Panel> Panels = new List<Panel>();
+        public List<FrameworkElement> Panels = new List<FrameworkElement>();
 
         public ItemEditViewModel()
         {
@@ -172,9 +172,9 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
     /// </summary>
     internal class Animator : DoubleAnimation
     {
-        private readonly Panel _panel;
+        private readonly FrameworkElement _panel;
 
-        public Animator(Panel panel)
+        public Animator(FrameworkElement panel)
         {
             _panel = panel;
             Completed += Ani_Completed;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
-using StartupStar.Model.Converter;
 using System.Collections.Generic;
 using AbCommons.ViewModels;
 using MinoDor;

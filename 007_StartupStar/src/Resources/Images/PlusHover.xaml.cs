@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace StartupStar.Resources.Images
+{
+    /// <summary>
+    /// Icon drawn in XAML.
+    /// </summary>
+    public partial class PlusHover : UserControl
+    {
+        public PlusHover()
+        {
+            InitializeComponent();
+        }
+    }
+}
