@@ -111,7 +111,8 @@ namespace StartupStar.Controller
             List<FirewallEntry> toDelete = new List<FirewallEntry>();
             foreach (var blockedEntry in _blockedEntries)
             {
-                if (!File.Exists(blockedEntry.EntryPath))
+                // A path kept in quotes names the same file.
+                if (!File.Exists(blockedEntry.EntryPath.Trim('"')))
                 {
                     toDelete.Add(blockedEntry);
                     continue;
@@ -143,7 +144,7 @@ namespace StartupStar.Controller
             List<FirewallEntry> retList = new List<FirewallEntry>();
             foreach (var allowEntry in _allowEntries)
             {
-                if (!File.Exists(allowEntry.EntryPath))
+                if (!File.Exists(allowEntry.EntryPath.Trim('"')))
                 {
                     toDelete.Add(allowEntry);
                     continue;
@@ -347,9 +348,8 @@ namespace StartupStar.Controller
                 }
             }
 
-            // GetSystemWow64Directory returns 0 on a 32-bit Windows, so the 64-bit key watchers
-            // are added only on 64-bit systems.
-            if (Is64bit())
+            // The 64-bit key watchers are added only on 64-bit systems.
+            if (AbCommons.Helper.WindowsVersionHelper.is64bit())
             {
                 foreach (var ar in _autoRun64bit)
                 {
@@ -547,16 +547,13 @@ namespace StartupStar.Controller
 
                 _allowEntries.Add(firewallEntry);
 
-                // The existence check uses the trimmed path, but the removal uses the newly
-                // created object. It only takes effect if FirewallEntry equality matches on these
-                // values.
-                if (_blockedEntries.Any(a => a.EntryPath.Trim().Equals(firewallEntry.EntryPath.Trim())))
+                // An allowed entry leaves the block list, which is saved too.
+                _blockedEntries = _blockedEntries ?? (JSONHelper.ReadFromJsonFile<List<FirewallEntry>>(StringConstants.FirewallBlockEntriesFileName) ?? new List<FirewallEntry>());
+                if (_blockedEntries.RemoveAll(a => a.EntryPath.Trim().Equals(firewallEntry.EntryPath.Trim())) > 0)
                 {
-                    _blockedEntries.Remove(firewallEntry);
+                    JSONHelper.WriteToJsonFile(StringConstants.FirewallBlockEntriesFileName, _blockedEntries, false);
                 }
 
-                // Only the allow file is written here. The block list change reaches its file on
-                // the next write of that list.
                 JSONHelper.WriteToJsonFile(StringConstants.FirewallAllowEntriesFileName, _allowEntries, false);
                 FirewallViewModel.This.Invoker();
             }

@@ -2,6 +2,7 @@ namespace StartupStar.Model
 {
     using StartupLogic;
     using System;
+    using System.Text.Json.Serialization;
     using StartItemViewModel = ViewModel.ViewModels.HelperViewModels.StartItem.ItemViewModel;
 
     /// <summary>
@@ -24,8 +25,13 @@ namespace StartupStar.Model
         public DateTime CreateTime = DateTime.Now;
 
         /// <summary>
-        /// All parameters are optional so the serializer can build an instance without arguments.
+        /// For reading the JSON files: the fields are filled after construction.
         /// </summary>
+        [JsonConstructor]
+        public BackupAutostartEntry()
+        {
+        }
+
         public BackupAutostartEntry(IAutostartEntry autostartEntry = null, DateTime? createTime = null, ToDoEnum toDo = ToDoEnum.CREATE)
         {
             Entry = new StartItemViewModel(autostartEntry);

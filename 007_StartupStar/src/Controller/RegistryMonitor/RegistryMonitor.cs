@@ -46,12 +46,27 @@ namespace StartupStar.Controller.RegistryMonitor
 
         public bool IsMonitoring => _thread != null;
 
+        /// <summary>Changes made after Start returns are reported.</summary>
         public void Start()
         {
             if (_thread != null)
                 return;
             _stop.Reset();
-            _thread = new Thread(Monitor) { IsBackground = true, Name = "RegistryMonitor" };
+            RegistryKey key;
+            string snapshot;
+            try
+            {
+                key = _key ?? RegistryKey.OpenBaseKey(_hive, RegistryView.Default).OpenSubKey(_subKey);
+                if (key == null)
+                    throw new ArgumentException("Registry key not found: " + _subKey);
+                snapshot = Snapshot(key);
+            }
+            catch (Exception e)
+            {
+                Error?.Invoke(this, new ErrorEventArgs(e));
+                return;
+            }
+            _thread = new Thread(() => Monitor(key, snapshot)) { IsBackground = true, Name = "RegistryMonitor" };
             _thread.Start();
         }
 
@@ -66,17 +81,14 @@ namespace StartupStar.Controller.RegistryMonitor
 
         public void Dispose() => Stop();
 
-        private void Monitor()
+        private void Monitor(RegistryKey key, string snapshot)
         {
             try
             {
-                var key = _key ?? RegistryKey.OpenBaseKey(_hive, RegistryView.Default).OpenSubKey(_subKey);
-                if (key == null)
-                    throw new ArgumentException("Registry key not found: " + _subKey);
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                     WaitForNotifications(key);
                 else
-                    PollForChanges(key);
+                    PollForChanges(key, snapshot);
             }
             catch (Exception e)
             {
@@ -101,9 +113,8 @@ namespace StartupStar.Controller.RegistryMonitor
             }
         }
 
-        private void PollForChanges(RegistryKey key)
+        private void PollForChanges(RegistryKey key, string last)
         {
-            string last = Snapshot(key);
             while (!_stop.WaitOne(PollMilliseconds))
             {
                 string now = Snapshot(key);

@@ -139,8 +139,8 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
             }
         }
 
-        public SolidColorBrush WarningPathColor => Warn ? (SolidColorBrush)Application.Current.TryFindResource("StartupStar.Red") : (SolidColorBrush)Application.Current.TryFindResource("StartupStar.DarkBlue");
-        public Visibility WarnIconVisibility => Warn ? Visibility.Visible : Visibility.Collapsed;
+        [JsonIgnore] public SolidColorBrush WarningPathColor => Warn ? (SolidColorBrush)Application.Current.TryFindResource("StartupStar.Red") : (SolidColorBrush)Application.Current.TryFindResource("StartupStar.DarkBlue");
+        [JsonIgnore] public Visibility WarnIconVisibility => Warn ? Visibility.Visible : Visibility.Collapsed;
 
         public string Name { get => _name; set => SetProperty(ref _name, value); }
 
@@ -555,7 +555,7 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
                         (trigger as MonthlyDowTaskTrigger).SetDaysOfWeek(days);
                         (trigger as MonthlyDowTaskTrigger).SetWhichWeeks(WeekOfTheMonth.GetWhichWeek());
                         (trigger as MonthlyDowTaskTrigger).SetRunOnLastWeekOfMonth(WeekOfTheMonth.Last);
-                        (trigger as MonthlyTaskTrigger).SetMonthsOfYear(MonthsOfTheYear.GetMonthOfTheYear());
+                        (trigger as MonthlyDowTaskTrigger).SetMonthsOfYear(MonthsOfTheYear.GetMonthOfTheYear());
                     }
                 }
                 // With a StartType that matches no branch the trigger stays null, and null is
