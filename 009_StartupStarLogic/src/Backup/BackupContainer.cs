@@ -1,3 +1,5 @@
+using AbCommons.Collections;
+
 namespace StartupStarLogic.Backup
 {
     /// <summary>

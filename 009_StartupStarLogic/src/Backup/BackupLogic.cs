@@ -1,3 +1,4 @@
+using AbCommons.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Threading;
 
 namespace AbCommons.Helper
 {
@@ -15,27 +14,30 @@ namespace AbCommons.Helper
         /// </summary>
         public static void ExecuteOnGuiThread(Action action)
         {
-            var dispatcher = GetApplicationDispatcher();
-            if (dispatcher == null || dispatcher.CheckAccess())
-                action();
-            else
-                dispatcher.Invoke(action);
-        }
-
-        private static Dispatcher GetApplicationDispatcher()
-        {
+            bool dispatched;
             try
             {
-                return ApplicationDispatcher();
+                dispatched = InvokeOnGuiThread(action);
             }
-            catch (IOException)
+            catch (Exception e) when (e is MissingMethodException || (e as FileNotFoundException)?.FileName?.StartsWith("Presentation") == true)
             {
-                // No WPF on this runtime (Mono): there is no GUI thread.
-                return null;
+                // No WPF on this runtime (Mono), so InvokeOnGuiThread cannot be compiled: there is
+                // no GUI thread.
+                dispatched = false;
             }
+            if (!dispatched)
+                action();
         }
 
+        /// <returns>false when there is no GUI thread or it is the calling one.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Dispatcher ApplicationDispatcher() => Application.Current?.Dispatcher;
+        private static bool InvokeOnGuiThread(Action action)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+                return false;
+            dispatcher.Invoke(action);
+            return true;
+        }
     }
 }

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
-using PrinoTia.Model.Registration.Remote.Enums;
-using PrinoTia.Model.Registration.Remote.Models;
+using AbCommons.Models.Remote.Enums;
+using AbCommons.Models.Remote.Models;
 
 namespace PrinoTia.Model.Registration.Remote.Interfaces
 {
