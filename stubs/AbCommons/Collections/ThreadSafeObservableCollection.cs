@@ -1,9 +1,7 @@
 // Stand-in for the maker's AbCommons.Collections.ThreadSafeObservableCollection: an
-// ObservableCollection that any thread may change (changes are made under a lock and reported on
-// the GUI thread) and that XmlSerializer can write.
+// ObservableCollection that any thread may change (each change is made on the GUI thread, under a
+// lock, so bound views see it there) and that XmlSerializer can write.
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using AbCommons.Helper;
 
 namespace AbCommons.Collections
@@ -12,34 +10,21 @@ namespace AbCommons.Collections
     {
         private readonly object _lock = new object();
 
-        protected override void InsertItem(int index, T item)
-        {
-            lock (_lock) base.InsertItem(index, item);
-        }
+        protected override void InsertItem(int index, T item) => Change(() => base.InsertItem(index, item));
 
-        protected override void RemoveItem(int index)
-        {
-            lock (_lock) base.RemoveItem(index);
-        }
+        protected override void RemoveItem(int index) => Change(() => base.RemoveItem(index));
 
-        protected override void SetItem(int index, T item)
-        {
-            lock (_lock) base.SetItem(index, item);
-        }
+        protected override void SetItem(int index, T item) => Change(() => base.SetItem(index, item));
 
-        protected override void ClearItems()
-        {
-            lock (_lock) base.ClearItems();
-        }
+        protected override void ClearItems() => Change(() => base.ClearItems());
 
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        private void Change(System.Action change)
         {
-            ViewHelper.ExecuteOnGuiThread(() => base.OnCollectionChanged(e));
-        }
-
-        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            ViewHelper.ExecuteOnGuiThread(() => base.OnPropertyChanged(e));
+            ViewHelper.ExecuteOnGuiThread(() =>
+            {
+                lock (_lock)
+                    change();
+            });
         }
     }
 }
