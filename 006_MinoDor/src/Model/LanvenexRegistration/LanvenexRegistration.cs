@@ -17,7 +17,8 @@ namespace MinoDor.Model.LanvenexRegistration;
 
 public class LanvenexRegistration
 {
-    private static readonly string _url = "https://coupon-api.example";
+    /// <summary>App setting "MinoDor.LanvenexHost"; without it, this machine (no server there: every code is refused).</summary>
+    private static readonly string _url = System.Configuration.ConfigurationManager.AppSettings["MinoDor.LanvenexHost"] ?? "http://localhost:5083";
     private static readonly string _route = "/mobile-reg.php";
     private static readonly string _appNameParameter = "app";
     private static readonly string _codeParameter = "code";

@@ -27,7 +27,8 @@ public sealed class RemotePricingService : IRemotePricingService
         PropertyNameCaseInsensitive = true
     };
 
-    private readonly string _remoteLicenseHost = "https://datahub.example/v1/";
+    /// <summary>App setting "MinoDor.PricingHost"; without it, this machine (no server there: no prices).</summary>
+    private readonly string _remoteLicenseHost = System.Configuration.ConfigurationManager.AppSettings["MinoDor.PricingHost"] ?? "http://localhost:5082/";
     private readonly string _routePriceInformation = "products/{0}";
     private readonly string _routeOfferPriceInformation = "offers/inappadbuydiscount{0}";
 
