@@ -66,27 +66,37 @@ public class StartupStarControllerTests
     }
 
     [Fact]
-    public void RegistryWatcherReportsANewValue()
+    public void RegistryWatcherReportsANewValueAndGoesOnAfterAHandlerThrew()
     {
         using (var key = Registry.CurrentUser.CreateSubKey(@"Software\StartupStarTests\Watched"))
         {
             var reported = new List<string>();
-            using (var seen = new ManualResetEventSlim())
+            var errors = new List<Exception>();
+            using (var seen = new SemaphoreSlim(0))
             {
                 var watcher = new RegistrySystemWatcher(key, "UserRun");
+                watcher.Error += (w, e) =>
+                {
+                    errors.Add(e.GetException());
+                    seen.Release();
+                };
                 watcher.NewRegistryItem += (w, name, value) =>
                 {
+                    if (errors.Count == 0)
+                        throw new InvalidOperationException("handler failed");
                     reported.Add(name + "=" + value);
-                    seen.Set();
+                    seen.Release();
                 };
                 watcher.Start();
 
                 key.SetValue("NewTool", "tool.exe -start");
-
                 Assert.True(seen.Wait(TimeSpan.FromSeconds(10)));
+                key.SetValue("OtherTool", "other.exe");
+                while (!reported.Contains("OtherTool=other.exe"))
+                    Assert.True(seen.Wait(TimeSpan.FromSeconds(10)));
                 watcher.Stop();
             }
-            Assert.Equal(new[] { "NewTool=tool.exe -start" }, reported);
+            Assert.Equal("handler failed", Assert.Single(errors).Message);
         }
     }
 }

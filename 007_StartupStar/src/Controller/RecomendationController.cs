@@ -106,25 +106,24 @@ namespace StartupStar.Controller
               autostartEntries.ForEach(autostartEntry =>
                 {
                   MyProgram program = new MyProgram(autostartEntry);
-                  if (!_myPrograms.Any(d => object.Equals(d.name, program.name) && object.Equals(d.processName, program.processName)))
+                  if (!_myPrograms.Concat(pList.programs).Any(d => object.Equals(d.name, program.name) && object.Equals(d.processName, program.processName)))
                   {
-                        pList.programs.Add(new MyProgram(autostartEntry));
-                        // Marked as sent before the post; if the post fails the entry is still
-                        // saved as sent and not retried.
-                        _myPrograms.Add(program);
+                        pList.programs.Add(program);
                    }
                 });
 
-                // Nothing is posted or saved when every entry was already known.
-                if (pList.programs.Count > 0)
+                // Nothing is posted or saved when every entry was already known; entries are
+                // marked as sent only after a successful post, so a failed one is retried.
+                if (pList.programs.Count > 0 && SendProgram(pList))
                 {
-                    SendProgram(pList);
+                    _myPrograms.AddRange(pList.programs);
                     SaveSendingPrograms();
                 }
             });
         }
 
-        private static void SendProgram(ProgramList programList)
+        /// <summary>True when the server answered OK.</summary>
+        private static bool SendProgram(ProgramList programList)
         {
 
             if (AbCommons.Helper.InternetHelper.IsOnline)
@@ -153,7 +152,7 @@ namespace StartupStar.Controller
                             var httpResponse = (HttpWebResponse)request.GetResponse();
                             if (httpResponse.StatusCode == HttpStatusCode.OK)
                             {
-
+                                return true;
                             }
                             else
                             {
@@ -173,6 +172,7 @@ namespace StartupStar.Controller
 
                 }
             }
+            return false;
         }
 
         /// <summary>

@@ -108,7 +108,7 @@ namespace StartupStar.Controller.RegistryMonitor
                         throw new System.ComponentModel.Win32Exception(result);
                     if (WaitHandle.WaitAny(handles) == 1)
                         return;
-                    RegChanged?.Invoke(this, EventArgs.Empty);
+                    OnRegChanged();
                 }
             }
         }
@@ -121,7 +121,20 @@ namespace StartupStar.Controller.RegistryMonitor
                 if (now == last)
                     continue;
                 last = now;
+                OnRegChanged();
+            }
+        }
+
+        /// <summary>A handler's exception is reported through Error and the watch goes on.</summary>
+        private void OnRegChanged()
+        {
+            try
+            {
                 RegChanged?.Invoke(this, EventArgs.Empty);
+            }
+            catch (Exception e)
+            {
+                Error?.Invoke(this, new ErrorEventArgs(e));
             }
         }
 

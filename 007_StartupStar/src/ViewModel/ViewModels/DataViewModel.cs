@@ -157,11 +157,11 @@ public class DataViewModel : BaseViewModel
     {
         get
         {
-            // When every series value is zero, total is 0 and each percentage becomes NaN (0/0).
+            // When every series value is zero, total is 0 and each percentage is 0.
             // For example, 3 active, 1 inactive, 0 delayed and 0 blocked gives 0.75, 0.25, 0, 0.
             double total = SeriesCollection.Sum(s => s.Values.Cast<ObservableValue>().Sum(v => v.Value));
 
-            return SeriesCollection.Cast<PieSeries>().Select(s => new LegendEntry(s.Title, s.Fill, s.Values.Cast<ObservableValue>().Sum(v => v.Value) / total));
+            return SeriesCollection.Cast<PieSeries>().Select(s => new LegendEntry(s.Title, s.Fill, total == 0 ? 0 : s.Values.Cast<ObservableValue>().Sum(v => v.Value) / total));
         }
     }
 
