@@ -190,11 +190,12 @@ namespace MinoDor
             Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
             Log?.Info("CommandLine parameters evaluated!");
-            // Silent mode stops after tracking. No registration check, no windows and no update
-            // check run, yet the process stays alive because shutdown is explicit.
+            // Silent mode ends after tracking. No registration check, no windows and no update
+            // check run.
             if (SilentMode)
             {
                 Log?.Info("Started in SilentMode.");
+                Shutdown();
                 return;
             }
 
@@ -640,8 +641,8 @@ namespace MinoDor
         }
 
         /// <summary>
-        /// The test switches override the real value in this order: -testTrial15 sets 15, then
-        /// either trial-over switch sets 0. The first-time variant also clears IsExpired so the
+        /// The test switches override the real value in this order: -testTrial15 shows at most 15
+        /// (a lower real count stays), then either trial-over switch sets 0. The first-time variant also clears IsExpired so the
         /// first-time trial-over screen is shown.
         /// </summary>
         protected virtual TrialScreenParameter GetTrialScreenParameter()
@@ -667,7 +668,7 @@ namespace MinoDor
 
             if (TestTrial15Mode)
             {
-                parameter.DaysLeft = 15;
+                parameter.DaysLeft = Math.Min(parameter.DaysLeft, 15);
             }
 
             if (TestTrialOverMode || TestTrialOverFirstTimeMode)
@@ -813,8 +814,7 @@ namespace MinoDor
 
         /// <summary>
         /// Forces a B2C lite registration under a test company name and deletes that company's data
-        /// after registration. This is async void, so the caller's Shutdown runs without waiting
-        /// for it.
+        /// after registration. The caller shuts the application down once it has finished.
         /// </summary>
         protected virtual async Task OnTestRegistrationMode()
         {
@@ -1048,7 +1048,7 @@ namespace MinoDor
                     {
                         Settings.Save();
                     }
-                    catch (ArgumentException ex)
+                    catch (Exception ex)
                     {
                         Log?.Error(ex);
                     }

@@ -55,17 +55,23 @@ namespace PrinoTia
 
         public static int GetDaysUntilLicenseExpires() => 0;
 
-        /// <summary>maxDays less the whole days since the first start (recorded on the first call), not below 0.</summary>
+        /// <summary>maxDays less the whole days since the first start (recorded on the first call), from 0 to maxDays; a record that cannot be read is an ended trial.</summary>
         public static int TrialDaysLeft(int maxDays)
         {
             using (var key = Registry.CurrentUser.CreateSubKey($@"Software\{_appInformation.CompanyName}\{_appInformation.AppName}"))
             {
-                if (!DateTime.TryParse(key.GetValue("FirstStart") as string, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var firstStart))
+                var recorded = key.GetValue("FirstStart");
+                DateTime firstStart;
+                if (recorded == null)
                 {
                     firstStart = DateTime.Now;
                     key.SetValue("FirstStart", firstStart.ToString("o"));
                 }
-                return Math.Max(0, maxDays - (int)(DateTime.Now - firstStart).TotalDays);
+                else if (!DateTime.TryParse(recorded as string, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out firstStart))
+                {
+                    return 0;
+                }
+                return Math.Min(maxDays, Math.Max(0, maxDays - (int)(DateTime.Now - firstStart).TotalDays));
             }
         }
     }

@@ -345,6 +345,13 @@ public abstract class SettingsViewModelBase : BaseViewModel
                     _abUpdateManager.CheckForUpdateAsync(AppInformation, LanguageViewModel.CurrentLanguage.CultureInfo, isDebug).
                         ContinueWith(result =>
                         {
+                            // A failed check (no update server, an answer it cannot read) says so.
+                            if (result.IsFaulted)
+                            {
+                                Logger?.Error("Update check failed", result.Exception);
+                                this.UpdateDownloadText = Application.Current.TryFindResource("MinoDor.UpdateSettings.UpdateCheck.Error") as string;
+                                return;
+                            }
                             UpdateIsAvailable = result.Result.IsUpdateAvailable;
                             if (UpdateIsAvailable)
                             {
