@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
 using StartupLogic;
+using StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem;
 using Xunit;
 
 namespace StartupStar.Tests;
@@ -102,10 +103,38 @@ public class StartupLogicTests
 
         Assert.Equal(Status.Active, entry.Status);
         Assert.Null(Listed("Weekly"));
+        Assert.Equal(0x22, ((TaskScheduler.IWeeklyTrigger)StoredTrigger("Weekly")).DaysOfWeek);
+        entry.Delete();
+    }
+
+    [Fact]
+    public void WizardsWeeklyDaysAndMonthlyMonthsReachTheTask()
+    {
+        var program = TestHome.ExistingProgram("wizard.exe");
+        var weekly = new ItemViewModel { ExePath = program, Name = "WizardWeekly" };
+        weekly.StartTypToWeekly.Execute(null);
+        weekly.DaysOfWeekForWeek.Mo = false;
+        weekly.DaysOfWeekForWeek.Mi = true;
+        weekly.DaysOfWeekForWeek.Fr = true;
+        var monthly = new ItemViewModel { ExePath = program, Name = "WizardMonthly" };
+        monthly.StartTypToMonthly.Execute(null);
+        monthly.MonthsOfTheYear.Januar = false;
+        monthly.MonthsOfTheYear.März = true;
+        monthly.MonthsOfTheYear.Oktober = true;
+
+        // As ItemViewModel.Update does it when the wizard is saved.
+        weekly.GetEntry().Create();
+        monthly.GetEntry().Create();
+
+        Assert.Equal(0x8 | 0x20, ((TaskScheduler.IWeeklyTrigger)StoredTrigger("WizardWeekly")).DaysOfWeek);
+        Assert.Equal(0x4 | 0x200, ((TaskScheduler.IMonthlyTrigger)StoredTrigger("WizardMonthly")).MonthsOfYear);
+    }
+
+    /// <summary>The trigger of a task in the root folder, as the Task Scheduler keeps it.</summary>
+    private static TaskScheduler.ITrigger StoredTrigger(string task)
+    {
         var service = new TaskScheduler.TaskScheduler();
         service.Connect(null, null, null, null);
-        var stored = (TaskScheduler.IWeeklyTrigger)service.GetFolder(@"\").GetTask("Weekly").Definition.Triggers.Cast<TaskScheduler.ITrigger>().Single();
-        Assert.Equal(0x22, stored.DaysOfWeek);
-        entry.Delete();
+        return service.GetFolder(@"\").GetTask(task).Definition.Triggers.Cast<TaskScheduler.ITrigger>().Single();
     }
 }

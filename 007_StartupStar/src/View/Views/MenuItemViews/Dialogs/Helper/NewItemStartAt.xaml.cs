@@ -21,5 +21,20 @@ namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
         private void MMenuItemEditDetailsFoot_Loaded(object sender, RoutedEventArgs e)
         {
         }
+
+        /// <summary>
+        /// The weekday and month buttons open their context menu below them on a left click, as
+        /// the monthly schedule's pickers do.
+        /// </summary>
+        private void DropDownButtonLoaded(object sender, RoutedEventArgs e)
+        {
+            var button = (Button)sender;
+            button.Command = new RelayCommand(a =>
+            {
+                button.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.IsOpen = true;
+            });
+        }
     }
 }
