@@ -14,11 +14,13 @@ namespace StartupStar.View.Views.MenuItemViews
 			InitializeComponent();
 		}
 
+		private void DropDownButtonLoaded(object sender, RoutedEventArgs e) => OpenContextMenuOnClick(sender, e);
+
 		/// <summary>
 		/// Each drop-down button gets its command when it loads, so clicking it opens its own
-		/// context menu instead of needing a right-click.
+		/// context menu instead of needing a right-click. The start-at page's pickers use it too.
 		/// </summary>
-		private void DropDownButtonLoaded(object sender, RoutedEventArgs e)
+		internal static void OpenContextMenuOnClick(object sender, RoutedEventArgs e)
 		{
 			(sender as Button).Command = new RelayCommand(a =>
 			{

@@ -26,15 +26,6 @@ namespace StartupStar.View.Views.MenuItemViews.Dialogs.Helper
         /// The weekday and month buttons open their context menu below them on a left click, as
         /// the monthly schedule's pickers do.
         /// </summary>
-        private void DropDownButtonLoaded(object sender, RoutedEventArgs e)
-        {
-            var button = (Button)sender;
-            button.Command = new RelayCommand(a =>
-            {
-                button.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-                button.ContextMenu.PlacementTarget = button;
-                button.ContextMenu.IsOpen = true;
-            });
-        }
+        private void DropDownButtonLoaded(object sender, RoutedEventArgs e) => MMenuItemEditDetailsFoot.OpenContextMenuOnClick(sender, e);
     }
 }
