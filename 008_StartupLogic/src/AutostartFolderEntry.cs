@@ -146,19 +146,20 @@ namespace StartupLogic
             }
 
             string changeableFolder = null;
+            AutorunType type;
 
             //SetCorrectAutorunType and folderPath
             if (startUser == StartupLogic.StartUser.AllUsers)
             {
-                AutorunType = AutorunType.AllUsersAutorun;
+                type = AutorunType.AllUsersAutorun;
 
                 //pass with the status on active value..
-                changeableFolder = FolderPathOfItem(AutorunType, Status == StartupLogic.Status.Active);
+                changeableFolder = FolderPathOfItem(type, Status == StartupLogic.Status.Active);
             }
             else
             {
-                AutorunType = AutorunType.UserAutorun;
-                changeableFolder = FolderPathOfItem(AutorunType, Status == StartupLogic.Status.Active);
+                type = AutorunType.UserAutorun;
+                changeableFolder = FolderPathOfItem(type, Status == StartupLogic.Status.Active);
             }
 
             //status is hold on the old value of it
@@ -180,11 +181,11 @@ namespace StartupLogic
                 changeableFolder = System.IO.Path.Combine(changeableFolder, nameOfShortcut);
 
                 // Unlike ChangeStatus there is no existence check, so a missing shortcut makes
-                // File.Move throw and StartUser is left unchanged, but AutorunType has already
-                // been switched above.
+                // File.Move throw and the entry keeps its user, type and shortcut path.
                 System.IO.File.Move(PathToShortcut, changeableFolder);
                 PathToShortcut = changeableFolder;
 
+                AutorunType = type;
                 StartUser = startUser;
             }
         }

@@ -307,6 +307,7 @@ namespace StartupLogic
                             }
 
                         }
+                        startupRegistryKey.Close();
                     }
                     catch (Exception ex)
                     {
@@ -508,6 +509,7 @@ namespace StartupLogic
                         string name = startupRegistryKey.GetValue(
                             AutostartEntry.RegistryValueOfItem(autorunType))
                             as string;
+                        startupRegistryKey.Close();
 
                         if (string.IsNullOrEmpty(name))
                         {

@@ -37,8 +37,11 @@ namespace StartupLogic
                     if (pProcess != null)
                     {
 
-                        // this throws sometimes an exception because because you don't have sufficient access to get the module.
-                        string processFilePath = pProcess.MainModule.FileName;
+                        // reading the module throws for a process you don't have sufficient access to
+                        // (another user's, elevated, other bitness): that one is not ours and is skipped.
+                        string processFilePath;
+                        try { processFilePath = pProcess.MainModule.FileName; }
+                        catch (Exception) { continue; }
 
                         if (!string.IsNullOrEmpty(processFilePath) && processFilePath.Equals(path, StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -103,8 +106,11 @@ namespace StartupLogic
                 {
                     if (pProcess != null)
                     {
-                        // this throws sometimes an exception because because you don't have sufficient access to get the module.
-                        string processFilePath = pProcess.MainModule.FileName;
+                        // reading the module throws for a process you don't have sufficient access to
+                        // (another user's, elevated, other bitness): that one is not ours and is skipped.
+                        string processFilePath;
+                        try { processFilePath = pProcess.MainModule.FileName; }
+                        catch (Exception) { continue; }
 
                         if (!string.IsNullOrEmpty(processFilePath) && processFilePath.Equals(path, StringComparison.InvariantCultureIgnoreCase))
                         {
