@@ -59,16 +59,18 @@ namespace StartupStarLogic
                     }
 
                     // The older format is a plain list of AutostartEntry. Each item is taken over
-                    // with both flags set and saved. The old file is then deleted even if reading
-                    // it failed, so its data is lost.
+                    // with both flags set and saved. The old file is then deleted, but only when it
+                    // was read and its entries saved; otherwise it stays for the next start.
                     if (File.Exists(file))
                     {
                         var serializer = new XmlSerializer(typeof(ThreadSafeObservableCollection<AutostartEntry>));
                         TextReader reader = new StreamReader(file);
+                        bool migrated = false;
                         try
                         {
                             var obj = serializer.Deserialize(reader);
                             reader.Close();
+                            migrated = true;
                             if (obj != null)
                             {
                                 var uralte_list = (ThreadSafeObservableCollection<AutostartEntry>)obj;
@@ -76,7 +78,7 @@ namespace StartupStarLogic
                                 {
                                     foreach (var item in uralte_list)
                                         blockedItems.Add(new BlockEntry { BlockByName = true, BlockByPath = true, BlockItem = item });
-                                    SaveToFile();
+                                    migrated = SaveToFile();
                                 }
                             }
                         }
@@ -90,7 +92,7 @@ namespace StartupStarLogic
                             // Closing again after a successful read is harmless, because
                             // StreamReader.Close may be called more than once.
                             reader.Close();
-                            if (File.Exists(file))
+                            if (migrated && File.Exists(file))
                                 File.Delete(file);
                         }
                     }
@@ -189,9 +191,8 @@ namespace StartupStarLogic
                 try
                 {
                     var serializer = new XmlSerializer(typeof(ThreadSafeObservableCollection<BlockEntry>));
-                    TextWriter writer = new StreamWriter(blockFile);
-                    serializer.Serialize(writer, blockedItems);
-                    writer.Close();
+                    using (TextWriter writer = new StreamWriter(blockFile))
+                        serializer.Serialize(writer, blockedItems);
                     successful = true;
                 }
                 catch (Exception ex)

@@ -16,6 +16,7 @@ namespace StartupStarLogic
         private string commentFilePath = null;
         private ConcurrentDictionary<string, string> comments = null;
         private ILog logger = null;
+        private readonly object saveLock = new object();
 
         public CommentManager()
         {
@@ -43,11 +44,13 @@ namespace StartupStarLogic
             if (String.IsNullOrEmpty(path))
                 throw new System.NullReferenceException("Path must be not null or empty");
 
-            isInit = true;
+            isInit = false;
             this.commentFilePath = path;
             this.logger = logger;
 
+            // A file that cannot be read makes Init throw, so that no later save overwrites it.
             this.LoadComments();
+            isInit = true;
         }
 
         private void CheckForInit()
@@ -106,16 +109,26 @@ namespace StartupStarLogic
 
             try
             {
-                var toFile = JsonConvert.SerializeObject(comments);
+                // One save at a time, so the last file written holds the latest changes.
+                lock (saveLock)
+                {
+                    var toFile = JsonConvert.SerializeObject(comments);
 
-                // The file is written in place, with no temporary copy. A failed write is only
-                // logged, so the file can be left partial.
-                File.WriteAllText(commentFilePath, toFile);
+                    // The text is written to a temporary file that then replaces the old one, so
+                    // a failed write leaves the old file whole. The failure reaches the caller.
+                    string tempFile = commentFilePath + SR.UebergangExtension;
+                    File.WriteAllText(tempFile, toFile);
+                    if (File.Exists(commentFilePath))
+                        File.Replace(tempFile, commentFilePath, null);
+                    else
+                        File.Move(tempFile, commentFilePath);
+                }
             }
             catch (Exception ex)
             {
                 if (logger != null)
                     logger.Error(ex);
+                throw;
             }
         }
 
@@ -136,6 +149,7 @@ namespace StartupStarLogic
                 {
                     if (logger != null)
                         logger.Error(ex);
+                    throw;
                 }
 
                 if (comments == null)

@@ -105,9 +105,10 @@ namespace StartupStarLogic
                     return;
                 }
             }
-            if (this.added != null)
+            var handler = this.added;
+            if (handler != null)
             {
-                this.added(asv, firewallIsEnabled);
+                handler(asv, firewallIsEnabled);
             }
         }
 
@@ -148,7 +149,7 @@ namespace StartupStarLogic
                     }
                     else
                     {
-                        string folder = global::System.Environment.GetFolderPath(Environment.SpecialFolder.Startup);
+                        string folder = global::System.Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup);
                         if (Directory.Exists(folder))
                         {
                             this.folderWatcher = new FileSystemWatcher(folder);

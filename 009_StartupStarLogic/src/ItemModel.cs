@@ -103,8 +103,10 @@ namespace StartupStarLogic
                 this.item.Path = value;
                 this.InvokePropertyChanged("Path");
                 // ParameterPath is derived from Path and Arguments, so listeners are told it
-                // changed too.
+                // changed too; the cached icon belongs to the old path.
                 this.InvokePropertyChanged("ParameterPath");
+                this.image = null;
+                this.InvokePropertyChanged("Image");
             }
         }
 
@@ -145,6 +147,7 @@ namespace StartupStarLogic
             {
                 this.item.Status = value;
                 this.InvokePropertyChanged("Status");
+                this.InvokePropertyChanged("Autostart");
             }
         }
 

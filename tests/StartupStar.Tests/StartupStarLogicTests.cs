@@ -39,6 +39,16 @@ public class StartupStarLogicTests
     }
 
     [Fact]
+    public void UnreadableOldBlockListIsKept()
+    {
+        var file = NewFile("Old.xml");
+        File.WriteAllText(file, "not a list");
+
+        Assert.Empty(new BlockLogic(file, null).BlockedItems);
+        Assert.Equal("not a list", File.ReadAllText(file));
+    }
+
+    [Fact]
     public void BackupIsRecordedAndListedSinceADate()
     {
         var file = NewFile("Backup.xml");
@@ -72,5 +82,19 @@ public class StartupStarLogicTests
         reread.Init(file, null);
         Assert.Equal("keeps the backups running", reread.Get("Tool"));
         Assert.Null(reread.Get("Other"));
+    }
+
+    [Fact]
+    public void CommentFileThatCannotBeReadOrWrittenIsReportedAndNotOverwritten()
+    {
+        var file = NewFile("Broken.json");
+        File.WriteAllText(file, "{ broken");
+        var manager = new CommentManager();
+        Assert.ThrowsAny<Exception>(() => manager.Init(file, null));
+        Assert.Throws<ApplicationException>(() => manager.Add("Tool", "note"));
+        Assert.Equal("{ broken", File.ReadAllText(file));
+
+        manager.Init(Path.Combine(NewFile("Missing"), "Comments.json"), null);
+        Assert.ThrowsAny<IOException>(() => manager.Add("Tool", "note"));
     }
 }

@@ -120,9 +120,8 @@ namespace StartupStarLogic.Backup
             try
             {
                 var serializer = new XmlSerializer(typeof(BackupContainer));
-                TextWriter writer = new StreamWriter(file);
-                serializer.Serialize(writer, backups);
-                writer.Close();
+                using (TextWriter writer = new StreamWriter(file))
+                    serializer.Serialize(writer, backups);
                 successful = true;
             }
             catch (Exception ex)
