@@ -305,8 +305,8 @@ namespace StartupStar
                 case 0x0014: /* WM_ERASEBKGND */
                     // Paints the whole background white and reports it erased, so the default
                     // erase does not run.
-                    System.Drawing.Graphics g = System.Drawing.Graphics.FromHdc(wParam);
-                    g.Clear(System.Drawing.Color.White);
+                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromHdc(wParam))
+                        g.Clear(System.Drawing.Color.White);
                     handled = true;
                     break;
                 case 0x0024: /* WM_GETMINMAXINFO */

@@ -130,6 +130,22 @@ public class StartupLogicTests
         Assert.Equal(0x4 | 0x200, ((TaskScheduler.IMonthlyTrigger)StoredTrigger("WizardMonthly")).MonthsOfYear);
     }
 
+    [Fact]
+    public void MonthlyTaskOnWeekdaysIsBuiltAndOpenedForEditingAsOne()
+    {
+        var wizard = new ItemViewModel { ExePath = TestHome.ExistingProgram("monthly.exe"), Name = "WizardMonthlyDow" };
+        wizard.StartTypToMonthly.Execute(null);
+        wizard.NotMonthlyOnDays = true;
+        wizard.DaysOfWeekForMonth.Mo = true;
+        wizard.WeekOfTheMonth.Second = true;
+
+        // As the entry dialog opens a listed task for editing and saves it again.
+        var edited = new ItemViewModel(wizard.GetEntry());
+
+        Assert.False(edited.MonthlyOnDays);
+        Assert.IsType<MonthlyDowTaskTrigger>(((TaskSchedulerEntry)edited.GetEntry()).GeTaskTrigger());
+    }
+
     /// <summary>The trigger of a task in the root folder, as the Task Scheduler keeps it.</summary>
     private static TaskScheduler.ITrigger StoredTrigger(string task)
     {

@@ -425,15 +425,15 @@ namespace StartupStar.Controller
                     {
                         // If restoring the backed-up entry throws, a current entry with the same
                         // name stands in for it. Only when none exists is the entry logged as
-                        // lost.
-                        if (entries.Any(x => x.Name.Equals(bfe.Entry.Name)))
+                        // lost. The failed entry may be missing, so its name is read with care.
+                        if (entries.Any(x => x.Name.Equals(bfe?.Entry?.Name)))
                         {
-                            userEntries.Add(new ItemViewModel(entries.First(x => x.Name.Equals(bfe.Entry.Name))));
+                            userEntries.Add(new ItemViewModel(entries.First(x => x.Name.Equals(bfe?.Entry?.Name))));
                         }
                         else
                         {
                             AbstractApplication.Log.Error(e.Message);
-                            AbstractApplication.Log.Warn("Was not able to restore backed up entry: " + bfe.Entry.Name);
+                            AbstractApplication.Log.Warn("Was not able to restore backed up entry: " + bfe?.Entry?.Name);
                         }
                     }
                 }
@@ -466,11 +466,12 @@ namespace StartupStar.Controller
 
             // Every non-self event is counted, including ones that are later ignored.
             FirewallViewModel.This.FirewallInfos.Auslöser++;
-            // Allowed, one-shot ignored, stopped or paused events only reload the data. The flow
-            // returns only if the reload reports success; otherwise the block check still runs.
+            // Allowed, one-shot ignored, stopped or paused events only reload the data and end
+            // here, whatever the reload reports.
             if (IsIgnoreItem(autostartEntry) || !_toProtectUser || PauseFirewall)
             {
-                if (DataViewModel.Reload()) return;
+                DataViewModel.Reload();
+                return;
             }
 
             // A block rule wins over the prompt. A blocked entry is deleted without asking, and

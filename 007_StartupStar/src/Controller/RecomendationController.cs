@@ -149,7 +149,7 @@ namespace StartupStar.Controller
 
                             // A non-OK status that throws is caught below; other non-OK responses
                             // print the body.
-                            var httpResponse = (HttpWebResponse)request.GetResponse();
+                            using (var httpResponse = (HttpWebResponse)request.GetResponse())
                             if (httpResponse.StatusCode == HttpStatusCode.OK)
                             {
                                 return true;

@@ -43,7 +43,7 @@ namespace StartupStar.Controls
         /// <param name="e">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
         private static void TitleCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ButtonInfo)d).m_title.Text = e.NewValue.ToString();
+            ((ButtonInfo)d).m_title.Text = (string)e.NewValue;
         }
         /// <summary>
         /// The title property
@@ -77,7 +77,7 @@ namespace StartupStar.Controls
         /// <param name="e">The <see cref="System.Windows.DependencyPropertyChangedEventArgs"/> instance containing the event data.</param>
         private static void InformationCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((ButtonInfo)d).m_info.Text = e.NewValue.ToString();
+            ((ButtonInfo)d).m_info.Text = (string)e.NewValue;
         }
 
         /// <summary>
@@ -134,9 +134,9 @@ namespace StartupStar.Controls
         /// </param>
         private void window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // Click fires on every left release over the control, whether or not the press began
-            // here. Handlers receive null event args.
-            if (this.Click != null)
+            // Click fires on a left release over the control only when the press began here.
+            // Handlers receive null event args.
+            if (m_pressed && this.Click != null)
             {
                 this.Click(this, null);
             }

@@ -56,9 +56,10 @@ namespace StartupStar.Controls
         /// <param name="form">The form.</param>
         private void showFormFromNext(UIElement form)
         {
-            // A form already in the grid is ignored and no animation starts. This includes a page
-            // still sliding out from an earlier call, which is then removed when its animation
-            // ends.
+            // The form shown already is ignored and no animation starts. A page still sliding out
+            // from an earlier call is taken out, so that it is shown again.
+            if (m_grid.Children.IndexOf(form) >= 0 && m_grid.Children.IndexOf(form) != m_grid.Children.Count - 1)
+                m_grid.Children.Remove(form);
             if (!m_grid.Children.Contains(form))
             {
                 // The new form is appended last, so it draws above the rest, and the page shown
@@ -80,8 +81,8 @@ namespace StartupStar.Controls
                         0 - this.RenderSize.Width,
                         new Duration(TimeSpan.FromSeconds(0.5)));
                     // The old page leaves the grid only when its slide completes, not when the new
-                    // page is added.
-                    moveoutAnimation.Completed += delegate { m_grid.Children.Remove(old); old.IsEnabled = true; };
+                    // page is added, and stays when it was shown again meanwhile.
+                    moveoutAnimation.Completed += delegate { if (m_grid.Children.IndexOf(old) != m_grid.Children.Count - 1) m_grid.Children.Remove(old); old.IsEnabled = true; };
                     QuinticEase quinticEase = new QuinticEase();
                     quinticEase.EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut;
                     moveoutAnimation.EasingFunction = quinticEase;
@@ -116,6 +117,8 @@ namespace StartupStar.Controls
         /// <param name="form">The form.</param>
         private void showFormFromBack(UIElement form)
         {
+            if (m_grid.Children.IndexOf(form) >= 0 && m_grid.Children.IndexOf(form) != m_grid.Children.Count - 1)
+                m_grid.Children.Remove(form);
             if (!m_grid.Children.Contains(form))
             {
                 m_grid.Children.Add(form);
@@ -130,7 +133,7 @@ namespace StartupStar.Controls
                         0,
                         this.RenderSize.Width,
                         new Duration(TimeSpan.FromSeconds(0.5)));
-                    moveoutAnimation.Completed += delegate { m_grid.Children.Remove(old); old.IsEnabled = true; };
+                    moveoutAnimation.Completed += delegate { if (m_grid.Children.IndexOf(old) != m_grid.Children.Count - 1) m_grid.Children.Remove(old); old.IsEnabled = true; };
                     QuinticEase quinticEase = new QuinticEase();
                     quinticEase.EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut;
                     moveoutAnimation.EasingFunction = quinticEase;

@@ -38,8 +38,10 @@ namespace StartupStar.Controls
                 comboBox.Items.RemoveAt(2);
             }
 
-            // language event
-            G.CurrentLanguageChanged += LanguageChanged;
+            // language event, followed only while the control is shown, so that the static event
+            // does not keep a discarded control
+            Loaded += (sender, e) => { G.CurrentLanguageChanged += LanguageChanged; LanguageChanged(this, EventArgs.Empty); };
+            Unloaded += (sender, e) => G.CurrentLanguageChanged -= LanguageChanged;
         }
 
         /// <summary>

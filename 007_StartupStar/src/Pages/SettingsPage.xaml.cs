@@ -56,6 +56,7 @@ namespace StartupStar.Pages {
 				Process.Start(path, "default");
 				this.Cursor = Cursors.Arrow;
 			} catch (Win32Exception) {
+				this.Cursor = Cursors.Arrow;
 				IMessageBox.Show(C.L.TranslatorNotFound, IMessageBoxImage.Error, MessageBoxButton.OK);
 			}
 		}

@@ -22,6 +22,8 @@ namespace StartupStar.Controller.RegistryMonitor
         private RegistryMonitor _monitor;
         private Dictionary<string, string> _items;
         private readonly RegistryKey _regKey;
+        /// <summary>The subkey that a hive constructor opened; Dispose closes it.</summary>
+        private readonly RegistryKey _openedKey;
 
         #endregion
 
@@ -80,7 +82,7 @@ namespace StartupStar.Controller.RegistryMonitor
 
             // The hive root is replaced by the opened subkey. A missing subkey or unmatched hive
             // leaves _regKey null, and Start then does nothing.
-            _regKey = _regKey?.OpenSubKey(subKey);
+            _regKey = _openedKey = _regKey?.OpenSubKey(subKey);
             _monitor = new RegistryMonitor(registryHive, subKey);
             _monitor.RegChanged += _monitor_RegChanged;
             _monitor.Error += _monitor_Error;
@@ -110,7 +112,7 @@ namespace StartupStar.Controller.RegistryMonitor
                     break;
             }
 
-            _regKey = _regKey?.OpenSubKey(subKey);
+            _regKey = _openedKey = _regKey?.OpenSubKey(subKey);
             _monitor = new RegistryMonitor(registryHive, subKey);
             _monitor.RegChanged += _monitor_RegChanged;
             _monitor.Error += _monitor_Error;
@@ -222,10 +224,12 @@ namespace StartupStar.Controller.RegistryMonitor
         #region IDispose
 
         /// <summary>
-        /// Stops and detaches the monitor and drops it, so a later Start does nothing.
+        /// Stops and detaches the monitor and drops it, so a later Start does nothing. A subkey
+        /// opened here is closed.
         /// </summary>
         public void Dispose()
         {
+            _openedKey?.Close();
             if (_monitor != null)
             {
                 _monitor.Stop();

@@ -68,6 +68,8 @@ namespace StartupStar.View.Controls
             : base()
         {
             Loaded += OnLoaded;
+            // A circular border follows its size.
+            SizeChanged += (sender, e) => UpdateCircular();
         }
 
         #region Event
@@ -132,7 +134,10 @@ namespace StartupStar.View.Controls
             {
                 if (Circular)
                 {
-                    _oldCornerRadius = CornerRadius;
+                    // Kept from the first switch to circular, so a later update (load, resize)
+                    // does not take the circular value for the original one.
+                    if (_oldCornerRadius == null)
+                        _oldCornerRadius = CornerRadius;
 
                     // Half the shorter side makes a circle or stadium: a 40 by 60 border gets
                     // radius 20.
@@ -141,6 +146,7 @@ namespace StartupStar.View.Controls
                 else if (_oldCornerRadius != null)
                 {
                     InternalSetCornerRadius(_oldCornerRadius.Value);
+                    _oldCornerRadius = null;
                 }
             }
 

@@ -203,12 +203,12 @@ namespace StartupStar.View.Extensions
             textBlock.SetValue(_isTrimmedPropertyKey, isTrimmed);
 
             // The tooltip shows the full text only while trimmed; otherwise the captured one is
-            // restored.
+            // restored, where auto tooltips captured one.
             if (isTrimmed && GetAutoToolTipWhenTrimmed(textBlock).Equals(true))
             {
                 textBlock.ToolTip = textBlock.Text;
             }
-            else
+            else if (textBlock.ReadLocalValue(_originalToolTipPropertyKey.DependencyProperty) != DependencyProperty.UnsetValue)
             {
                 textBlock.ToolTip = GetOriginalToolTip(textBlock);
             }
@@ -281,8 +281,9 @@ namespace StartupStar.View.Extensions
             else
             {
                 // Casing is applied before subscribing so that writing the cased text does not
-                // fire OnTextChanged.
+                // fire OnTextChanged. A handler from an earlier casing is replaced, not added to.
                 ApplyTextCase(d);
+                textDescriptor.RemoveValueChanged(d, OnTextChanged);
                 textDescriptor.AddValueChanged(d, OnTextChanged);
             }
         }

@@ -8,9 +8,16 @@ namespace StartupStar.ViewModel.Commands
     {
         public void Execute(object parameter)
         {
+            // Restoring the window from the taskbar makes bound controls re-query too.
+            Application.Current.MainWindow.StateChanged -= MainWindow_StateChanged;
+            Application.Current.MainWindow.StateChanged += MainWindow_StateChanged;
             Application.Current.MainWindow.WindowState = WindowState.Minimized;
-            // Lets bound controls re-query, disabling minimize while minimized. Restoring the
-            // window raises nothing here.
+            // Lets bound controls re-query, disabling minimize while minimized.
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void MainWindow_StateChanged(object sender, EventArgs e)
+        {
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 

@@ -96,7 +96,7 @@ namespace StartupStar.ViewModel.ViewModels
 
         /// <summary>
         /// Both radio properties share one field, so only one of them can be true. Setting
-        /// RestoreFromStart to true stores true, which turns on RestorFromDate instead.
+        /// RestoreFromStart to true stores false, which turns RestorFromDate off.
         /// </summary>
         public bool RestoreFromStart
         {

@@ -480,11 +480,13 @@ public class DataViewModel : BaseViewModel
         foreach (StartItemViewModel itemViewModel in toRemove)
         {
             _startItemViewModels.Remove(itemViewModel);
+            AbstractApplication.Language.LanguageChanged -= itemViewModel.OnLanguageChanged;
         }
 
         if (This != null)
         {
-            This.InvokePropertyChanged(nameof(Filter));
+            // Re-running the Filter setter pushes the text to the new items too.
+            This.Filter = This.Filter;
             This.InvokePropertyChanged(nameof(TotalEntriesCount));
         }
         
@@ -508,8 +510,10 @@ public class DataViewModel : BaseViewModel
             // existing item instead of adding a duplicate.
             if (!itemViewModel.Path.Trim().Equals(startItemViewModel.Path.Trim()) || !itemViewModel.MName.Trim().Equals(startItemViewModel.MName.Trim())) continue;
             found = true;
-            // An existing item is updated in place to keep its identity and its bindings.
+            // An existing item is updated in place to keep its identity and its bindings; the new
+            // row is dropped.
             itemViewModel.SetValues(startItemViewModel.AutostartEntry);
+            AbstractApplication.Language.LanguageChanged -= startItemViewModel.OnLanguageChanged;
             break;
         }
         if (!found)

@@ -28,13 +28,19 @@ namespace StartupStar.ViewModel.ViewModels
             if (jsonFile != null)
             {
                 jsonFile._thread.Start();
+                // This instance is replaced by the loaded one and stops listening.
+                AbstractApplication.Language.LanguageChanged -= LanguageChanged;
             }
             else
             {
                 _thread.Start();
             }
 
-            return jsonFile ?? this;
+            // The day of the first start is kept in the file from then on.
+            var info = jsonFile ?? this;
+            if (info.FirstStartTime == 0)
+                info.FirstStartTime = _firstStart.Ticks;
+            return info;
         }
 
         private readonly Thread _thread;
@@ -107,7 +113,7 @@ namespace StartupStar.ViewModel.ViewModels
             set => InvokePropertyChanged((nameof(NowAsString)));
         }
 
-        public string FirstStart => _firstStart.ToShortDateString();
+        public string FirstStart => (FirstStartTime != 0 ? new System.DateTime(FirstStartTime) : _firstStart).ToShortDateString();
 
         /// <summary>
         /// Example: 90061 s gives Tage 1, Stunden 1, Minuten 1 (90061 - 86400 - 3600 = 61, / 60 =

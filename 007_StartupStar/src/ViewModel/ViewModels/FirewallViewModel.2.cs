@@ -67,7 +67,7 @@ namespace StartupStar.ViewModel.ViewModels
 
         public string FirstStart
         {
-            get { return firstStart.ToShortDateString(); }
+            get { return (FirstStartTime != 0 ? new DateTime(FirstStartTime) : firstStart).ToShortDateString(); }
             set { InvokePropertyChanged(nameof(FirstStart)); }
         }
 
@@ -167,7 +167,7 @@ namespace StartupStar.ViewModel.ViewModels
         {
             while (true)
             {
-                if (FirewallViewModel._this.ActiveFirewall)
+                if (FirewallViewModel.This.ActiveFirewall)
                 {
                     AktiveSince = AktiveSince + 60;
                 }
@@ -192,7 +192,11 @@ namespace StartupStar.ViewModel.ViewModels
  
                 thread.Start();
 
-            return (infos == null ? this : infos);
+            // The day of the first start is kept in the file from then on.
+            infos = infos ?? this;
+            if (infos.FirstStartTime == 0)
+                infos.FirstStartTime = firstStart.Ticks;
+            return infos;
         }
 
         private void Save()
@@ -210,6 +214,7 @@ namespace StartupStar.ViewModel.ViewModels
         public bool ActiveFirewall = true;
         public bool MinimizeToTrayIfIsActive = true;
         public bool ShowNotificationsOnBlockEntry = true;
+        public bool ShowNotificationsForSuspiciousFolders = true;
     }
 
 }

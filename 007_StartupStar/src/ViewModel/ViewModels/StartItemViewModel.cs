@@ -856,12 +856,14 @@ namespace StartupStar.ViewModel.ViewModels
         /// LaunguageChanged event
         /// </summary>
         /// <param name="newLanguage"></param>
-        private void OnLanguageChanged(LanguageMeta newLanguage)
+        internal void OnLanguageChanged(LanguageMeta newLanguage)
         {
             // Only the texts computed in getters need refreshing. The other labels are refreshed
             // by their own bindings.
             InvokePropertyChanged(nameof(CalvirexEmpfehlung));
             InvokePropertyChanged(nameof(StatusToString));
+            InvokePropertyChanged(nameof(Autostart));
+            InvokePropertyChanged(nameof(Ort));
         }
         private void ChangeNotice(object obj)
         {

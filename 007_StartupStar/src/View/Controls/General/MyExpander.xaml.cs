@@ -127,6 +127,9 @@ namespace StartupStar.View.Controls.General
                 }
                 else
                 {
+                    // A closed panel is collapsed: it is shown again, so that it takes its size
+                    // and the size change animates the opening.
+                    dock.Visibility = Visibility.Visible;
                     if (AnimationDirection == Direction.Vertikal)
                     {
                         // Removing the running animation first is needed, otherwise the animated

@@ -95,7 +95,8 @@ namespace StartupStar.View.Views.MenuItemViews
 			if (viewModel != null)
 			{
 				TextRange textRange = new TextRange(viewModel.RTBKommentar.Document.ContentStart, viewModel.RTBKommentar.Document.ContentEnd);
-				viewModel.Kommentar = textRange.Text;
+				// The document's last paragraph ends in a line break that is not part of the comment.
+				viewModel.Kommentar = textRange.Text.EndsWith("\r\n") ? textRange.Text.Substring(0, textRange.Text.Length - 2) : textRange.Text;
 			}
 		}
 

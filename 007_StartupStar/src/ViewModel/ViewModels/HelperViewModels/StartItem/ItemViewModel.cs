@@ -464,6 +464,7 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
                 // defaults.
                 if ((autostartEntry as TaskSchedulerEntry).GeTaskTrigger() is MonthlyDowTaskTrigger)
                 {
+                    MonthlyOnDays = false;
                     MonthsOfTheYear.SetMonthOfTheYear(((autostartEntry as TaskSchedulerEntry).GeTaskTrigger() as MonthlyDowTaskTrigger).GetMonthsOfTheYear());
                     WeekOfTheMonth.SetWhichWeek(((autostartEntry as TaskSchedulerEntry).GeTaskTrigger() as MonthlyDowTaskTrigger).GetWhichWeek());
                     DaysOfWeekForMonth.SetDaysOfTheWeek(((autostartEntry as TaskSchedulerEntry).GeTaskTrigger() as MonthlyDowTaskTrigger).GetDaysOfTheWeek());

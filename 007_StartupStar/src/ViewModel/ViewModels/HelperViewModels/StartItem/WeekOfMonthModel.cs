@@ -1,5 +1,6 @@
 using AbCommons.ViewModels;
 using StartupLogic;
+using StartupStar.Helper;
 
 namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
 {
@@ -18,9 +19,8 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.StartItem
         public string AsString { get => ToString(); set => InvokePropertyChanged(nameof(AsString)); }
         public override string ToString()
         {
-            // Last is not included in the text, so a selection of only Last shows as an empty
-            // string.
-            return (First ? "1. " : "") + (Second ? "2. " : "") + (Third ? "3. " : "") + (Fourth ? "4. " : "");
+            return (First ? "1. " : "") + (Second ? "2. " : "") + (Third ? "3. " : "") + (Fourth ? "4. " : "")
+                + (Last ? LanguageHelper.GetString("Schedule.LastWeek") : "");
         }
         public TaskTriggerEnums.WhichWeek GetWhichWeek() => _wichWeek;
         /// <summary>
