@@ -65,6 +65,23 @@ public class MinoDorTests
         Assert.Equal(MetaDataCheckResult.InvalidVersion, SettingsExportImportHelper.CheckMetadata(null, App(3.1), VersionCompatibility.SameMajor, VersionCheck.Check, zip));
     }
 
+    [Fact]
+    public void ArchiveFolderEntryExtractsOverAnExistingFolder()
+    {
+        var zip = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "folders.zip");
+        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+        {
+            archive.CreateEntry("Logs" + Path.DirectorySeparatorChar);
+            using (var writer = new StreamWriter(archive.CreateEntry("Logs" + Path.DirectorySeparatorChar + "a.json").Open()))
+                writer.Write("{}");
+        }
+        var target = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "import");
+        Directory.CreateDirectory(Path.Combine(target, "Logs"));
+
+        Assert.True(SettingsExportImportHelper.ExtractZipFile(null, App(), zip, target));
+        Assert.True(File.Exists(Path.Combine(target, "Logs", "a.json")));
+    }
+
     [Theory]
     [InlineData(VersionCompatibility.All, 2.4, 9.0, true)]
     [InlineData(VersionCompatibility.SameMajor, 2.4, 2.6, true)]

@@ -135,7 +135,7 @@ namespace MinoDor.Helper
                         }
 
                         // Construct the full path for the extracted file
-                        string destinationPath = Path.GetFullPath(Path.Combine(targetFolder, entry.FullName));
+                        string destinationPath = Path.GetFullPath(Path.Combine(baseFolder, entry.FullName));
                         // Stops the whole extraction if an entry such as "..\\x" resolves outside
                         // the target folder.
                         if (!destinationPath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
@@ -144,7 +144,7 @@ namespace MinoDor.Helper
                         }
 
                         // Create directories if needed
-                        if (entry.FullName.EndsWith($"{Path.DirectorySeparatorChar}") && !Directory.Exists(destinationPath))
+                        if (entry.FullName.EndsWith($"{Path.DirectorySeparatorChar}"))
                         {
                             // Folder entries are recognised only by a trailing backslash, which is
                             // the form ZipFiles writes.

@@ -103,6 +103,11 @@ namespace MinoDor.Helper
                             }
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        // Like the event log, missing log files are only logged.
+                        logger?.Error(ex);
+                    }
                     finally
                     {
                         if (logger != null && logger.IsUnlocked)
@@ -165,9 +170,8 @@ namespace MinoDor.Helper
 
         private static bool ZipFiles(string destinationPath, List<string> filesToZip, List<string> additionalFiles)
         {
-            // With nothing collected, no zip is created and the result reflects whether an older
-            // file exists at that path.
-            if (filesToZip != null && filesToZip.Count > 0)
+            // With nothing collected, no zip is created and the result is false.
+            if (filesToZip != null && (filesToZip.Count > 0 || additionalFiles?.Count > 0))
             {
                 if (File.Exists(destinationPath))
                 {
@@ -212,6 +216,10 @@ namespace MinoDor.Helper
                         }
                     }
                 }
+            }
+            else
+            {
+                return false;
             }
 
             return File.Exists(destinationPath);

@@ -20,9 +20,8 @@ namespace MinoDor.Helper
                 // Search for translation
                 string title, message;
                 title = Application.Current.TryFindResource("MinoDor.DefaultDownloadUpdateManuallyHandler.Title") as string;
-                // The null check comes after this concatenation, so title is never empty here even
-                // when the resource is missing.
-                title = programName + " - " + title;
+                // A missing translation stays empty, so the check below finds it.
+                if (!string.IsNullOrWhiteSpace(title)) title = programName + " - " + title;
                 if (string.IsNullOrWhiteSpace(version))
                 {
                     message = Application.Current.TryFindResource("MinoDor.DefaultDownloadUpdateManuallyHandler.Text") as string;

@@ -565,9 +565,9 @@ public abstract class SettingsViewModelBase : BaseViewModel
         // context.
         t.ContinueWith(task1 =>
         {
-            // Reading Result on a faulted task throws, so an exception raised by the write is
-            // passed on to LogExceptions rather than going down the else branch.
-            if (task1.Result)
+            // A write that threw or was cancelled goes down the else branch like one that returned
+            // false: reading Result on such a task would throw.
+            if (task1.Status == TaskStatus.RanToCompletion && task1.Result)
             {
                 var key = Application.Current.TryFindResource("MinoDor.SupportSettings.SystemInfoCollectionSucces") as string;
                 if (!string.IsNullOrEmpty(key))
@@ -576,8 +576,7 @@ public abstract class SettingsViewModelBase : BaseViewModel
             }
             else
             {
-                // This branch is reached only when the task finished normally with false, so
-                // Exception is normally null here.
+                // Exception is set only when the write threw.
                 if (task1.Exception != null)
                 {
                     foreach (var exception in task1.Exception.GetInnerExceptions())
