@@ -285,8 +285,9 @@ namespace PritaNix.Controls.Panels
 
         private bool IsInStartFullPosition()
         {
-            // From position Columns onward the first item's width would reach 0.
-            return GetStartFull(this) && FixPosition < Columns;
+            // From position Columns onward the first item's width would reach 0. Without items
+            // there is no first item to widen.
+            return GetStartFull(this) && FixPosition < Columns && _canvas.Children.Count > 0;
         }
 
 

@@ -221,7 +221,8 @@ namespace PritaNix.Controls.Panels
             var storyBoard = new DoubleAnimation
             {
                 EasingFunction = EasingFunction,
-                Duration = new Duration(new TimeSpan(0, 0, 0, 0, time))
+                Duration = new Duration(new TimeSpan(0, 0, 0, 0, time)),
+                BeginTime = TimeSpan.FromMilliseconds(delay)
             };
 
             switch (direction)

@@ -99,7 +99,8 @@ namespace PritaNix.Controls.Slider
 
         private void FormatAutoToolTipContent()
         {
-            if (!string.IsNullOrEmpty(this.AutoToolTipFormat))
+            // Without a tooltip placement the base slider has no tooltip to format.
+            if (!string.IsNullOrEmpty(this.AutoToolTipFormat) && AutoToolTip != null)
             {
                 // Formats only when TotalMediaLength has a local value, set directly or bound.
                 if (this.ReadLocalValue(TotalMediaLengthProperty) != DependencyProperty.UnsetValue)

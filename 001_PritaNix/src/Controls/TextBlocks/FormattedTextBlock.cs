@@ -178,15 +178,16 @@ namespace PritaNix.Controls.TextBlocks
         private static void OnLoaded(object sender, RoutedEventArgs e)
         {
             var textBlock = (FormattedTextBlock)sender;
-            // Only top-level Inlines are visited. A Run wrapped in an Underline or Hyperlink keeps
-            // its Tag on the inner Run.
+            // A Run wrapped in an Underline or Hyperlink keeps its Tag on the inner Run, which is
+            // resolved in its place.
             foreach (var inline in textBlock.Inlines)
             {
-                var key = inline.Tag as string;
+                var target = (inline as Span)?.Inlines.FirstInline ?? inline;
+                var key = target.Tag as string;
                 if (key != null)
                 {
-                    inline.Style = (Style)textBlock.TryFindResource(key);
-                    inline.Tag = null;
+                    target.Style = (Style)textBlock.TryFindResource(key);
+                    target.Tag = null;
                 }
 
                 if (inline is Hyperlink link)
@@ -220,8 +221,8 @@ namespace PritaNix.Controls.TextBlocks
             text = Regex.Replace(text, "<br>", "<br/>", RegexOptions.IgnoreCase);
 
             // A bare ampersand is escaped so it does not break parsing, while entities such as
-            // "&lt;" stay intact. For example, "A & B" becomes "A &amp; B".
-            text = Regex.Replace(text, "&(?!\\w+;)", "&amp;");
+            // "&lt;" and "&#65;" stay intact. For example, "A & B" becomes "A &amp; B".
+            text = Regex.Replace(text, "&(?!#?\\w+;)", "&amp;");
 
             // Must run before the attribute rewrite below. For example, "<url=x>" becomes "<a=x>"
             // and then "<a href=\"x\">".
@@ -252,7 +253,8 @@ namespace PritaNix.Controls.TextBlocks
 
             try
             {
-                var document = new XmlDocument();
+                // Whitespace is kept, so a space alone between two tags still separates them.
+                var document = new XmlDocument { PreserveWhitespace = true };
                 // The markup is wrapped in a single root because it can contain several top-level
                 // text and element nodes.
                 document.LoadXml("<text>" + newText + "</text>");
@@ -285,14 +287,15 @@ namespace PritaNix.Controls.TextBlocks
 
         /// <summary>
         /// Formatting flags are passed by value, so a tag only affects its own descendants. Only
-        /// text and element nodes produce output. Because XmlDocument drops whitespace-only nodes
-        /// by default, a space that sits alone between two tags is lost.
+        /// text, whitespace and element nodes produce output.
         /// </summary>
         private static void SplitNode(Queue<FormattedTextItem> items, XmlNode node, bool isBold, bool isItalic, bool isUnderlined, string url = null, string styleKey = null)
         {
             switch (node.NodeType)
             {
                 case XmlNodeType.Text:
+                case XmlNodeType.Whitespace:
+                case XmlNodeType.SignificantWhitespace:
                     items.Enqueue(new FormattedTextItem(node.InnerText, isBold, isItalic, isUnderlined, url, styleKey));
                     break;
                 case XmlNodeType.Element:
