@@ -33,6 +33,7 @@ namespace LordaNia
         /// each name may appear only once; a repeated name throws ArgumentException.
         /// </summary>
         private readonly Dictionary<string, AssemblyLanguage> _assemblyLanguages = new Dictionary<string, AssemblyLanguage>();
+        private static bool _languageMetadataOverridden;
         private readonly IAbLog _logger;
 
         #region Events
@@ -190,7 +191,9 @@ namespace LordaNia
             // other assemblies are skipped.
             FillAssemblyLanguagesWithLanguageFiles(languageFileDirectory, new Dictionary<string, AssemblyLanguage>{{assemblyLanguage.Name, assemblyLanguage}});
 
-            _assemblyLanguages.Add(assemblyLanguage.Name, assemblyLanguage);
+            // SetLanguage walks the assemblies on a pool thread.
+            lock (_assemblyLanguages)
+                _assemblyLanguages.Add(assemblyLanguage.Name, assemblyLanguage);
 
             lock (ApplicationCurrentMergeDictionariesLock)
             {
@@ -424,8 +427,11 @@ namespace LordaNia
                         Application.Current.MainWindow.Language = XmlLanguage.GetLanguage(culture.IetfLanguageTag);
                 });
             }
-            if (isInitProgress)
+            // Metadata can be overridden once per type and process, so a second Language or Init
+            // leaves it as the first one set it.
+            if (isInitProgress && !_languageMetadataOverridden)
             {
+                _languageMetadataOverridden = true;
                 // This needs to be done to make the DatePicker and the DateTimePicker work correctly
                 FrameworkElement.LanguageProperty.OverrideMetadata(
                 typeof(FrameworkElement),
@@ -452,9 +458,12 @@ namespace LordaNia
             _localizedAppInformationHelper?.SetLocalizedInformationLanguage(lang);
             // Each assembly picks its own match for lang; the returned value reflects only the
             // main assembly.
-            foreach(var assemblyLanguage in _assemblyLanguages.Values)
+            lock (_assemblyLanguages)
             {
-                assemblyLanguage.SetLanguage(lang);
+                foreach(var assemblyLanguage in _assemblyLanguages.Values)
+                {
+                    assemblyLanguage.SetLanguage(lang);
+                }
             }
 
             return SelectedLanguage;

@@ -71,7 +71,7 @@ namespace GuiUtils
             {
                 m_isLoading = true;
 
-                ((Storyboard)FindResource("mystoryboard")).Begin(this);
+                ((Storyboard)FindResource("mystoryboard")).Begin(this, true);
                 m_in.Begin(this);
             }
         }
@@ -87,7 +87,8 @@ namespace GuiUtils
                 // rotation again.
                 m_isLoading = false;
 
-                ((Storyboard)FindResource("mystoryboard")).Remove();
+                // The rotation was begun controllable on this control, so it can be removed here.
+                ((Storyboard)FindResource("mystoryboard")).Remove(this);
                 m_out.Begin(this);
             }
             
@@ -101,7 +102,7 @@ namespace GuiUtils
             // Restarts the rotation each time it completes, until Stop clears the flag.
             if (IsLoading)
             {
-                ((Storyboard)FindResource("mystoryboard")).Begin(this);
+                ((Storyboard)FindResource("mystoryboard")).Begin(this, true);
             }
         }
 

@@ -1,5 +1,6 @@
 namespace GuiUtils
 {
+    using System;
     using System.Windows.Controls;
     using System.Windows;
 
@@ -38,9 +39,9 @@ namespace GuiUtils
 
             // The gap between the previous width and the viewport is taken as the scroll bar
             // width. With a previous width of 300, a viewport of 283 and a new width of 400, each
-            // item gets 383.
+            // item gets 383. A list shrunk below that gap gives its items no width, not a negative one.
             double scrollBarDifferential = sizeInfo.PreviousSize.Width - ViewportWidth;
-            RefreshContentSize(sizeInfo.NewSize.Width - scrollBarDifferential);
+            RefreshContentSize(Math.Max(0, sizeInfo.NewSize.Width - scrollBarDifferential));
         }
 
         /// <summary>
