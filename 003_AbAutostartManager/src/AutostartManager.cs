@@ -204,6 +204,7 @@ namespace AbAutostartManager
             }
             else
             {
+                rk?.Close();
                 rk = Registry.LocalMachine.OpenSubKey(RUN_REGKEY, true);
                 if (rk != null)
                 {
@@ -217,13 +218,14 @@ namespace AbAutostartManager
         private Boolean AutoStartEnabledXP(String AppName)
         {
             // Only the presence of the value counts, not its content.
-            RegistryKey rk = Registry.LocalMachine.OpenSubKey(RUN_REGKEY);
-
-            if (rk != null)
+            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(RUN_REGKEY))
             {
-                if (rk.GetValue(AppName) != null)
+                if (rk != null)
                 {
-                    return true;
+                    if (rk.GetValue(AppName) != null)
+                    {
+                        return true;
+                    }
                 }
             }
             return false;

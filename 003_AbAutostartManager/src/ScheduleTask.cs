@@ -322,13 +322,12 @@ namespace AbAutostartManager
 
                 //Ins Schedule eintragen
                 t.Save();
-                // Any exception above is swallowed, so a task that failed to be set up or saved is
-                // not reported.
-                t.Close();
             }
-            catch
+            finally
             {
-
+                // The task is released whether or not it could be set up and saved; a failure
+                // reaches the caller.
+                t?.Close();
             }
         }
 
