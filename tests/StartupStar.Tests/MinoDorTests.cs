@@ -68,14 +68,14 @@ public class MinoDorTests
     [Fact]
     public void ArchiveFolderEntryExtractsOverAnExistingFolder()
     {
-        var zip = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "folders.zip");
+        var zip = Path.Combine(Environment.GetEnvironmentVariable("HOME"), Guid.NewGuid() + "folders.zip");
         using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
         {
             archive.CreateEntry("Logs" + Path.DirectorySeparatorChar);
             using (var writer = new StreamWriter(archive.CreateEntry("Logs" + Path.DirectorySeparatorChar + "a.json").Open()))
                 writer.Write("{}");
         }
-        var target = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "import");
+        var target = Path.Combine(Environment.GetEnvironmentVariable("HOME"), Guid.NewGuid() + "import");
         Directory.CreateDirectory(Path.Combine(target, "Logs"));
 
         Assert.True(SettingsExportImportHelper.ExtractZipFile(null, App(), zip, target));
