@@ -96,7 +96,8 @@ namespace StartupStar.View.Views.MenuItemViews
 			{
 				TextRange textRange = new TextRange(viewModel.RTBKommentar.Document.ContentStart, viewModel.RTBKommentar.Document.ContentEnd);
 				// The document's last paragraph ends in a line break that is not part of the comment.
-				viewModel.Kommentar = textRange.Text.EndsWith("\r\n") ? textRange.Text.Substring(0, textRange.Text.Length - 2) : textRange.Text;
+				string text = textRange.Text;
+				viewModel.Kommentar = text.EndsWith("\r\n") ? text.Substring(0, text.Length - 2) : text;
 			}
 		}
 
