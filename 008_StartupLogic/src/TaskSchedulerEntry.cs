@@ -330,18 +330,12 @@ namespace StartupLogic
 			if (String.IsNullOrEmpty(name))
 				name = System.IO.Path.GetFileNameWithoutExtension(path);
 
-			try
-			{
-				var entry = new TaskSchedulerEntry(StartUser.AllUsers, name, @"\", autostart, path, parameter, highestRights,
-					new List<ITaskTrigger> { DelayTaskTrigger.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON, delayed ? delayTime : null) }, DateTime.Now);
-				entry.Create();
-				return entry;
-			}            
-			catch (Exception)
-			{
-			}
-
-			return null;
+			// A task that cannot be registered (e.g. without the rights for the highest run level)
+			// throws to the caller.
+			var entry = new TaskSchedulerEntry(StartUser.AllUsers, name, @"\", autostart, path, parameter, highestRights,
+				new List<ITaskTrigger> { DelayTaskTrigger.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_LOGON, delayed ? delayTime : null) }, DateTime.Now);
+			entry.Create();
+			return entry;
 		}
 
         /// <summary>

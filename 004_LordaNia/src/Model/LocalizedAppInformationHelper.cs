@@ -101,8 +101,8 @@ namespace LordaNia.Model
         }
 
         /// <summary>
-        /// The query is lazy. The caller copies it into a list at once, so the reader is enumerated
-        /// while its stream is still open.
+        /// The entries are read into a list before the reader and its stream are closed; the stream
+        /// values point into the loaded assembly's resources and stay readable.
         /// </summary>
         private static IEnumerable<DictionaryEntry> GetAppInformationDictionary(string domain)
         {
@@ -118,15 +118,16 @@ namespace LordaNia.Model
             var resourcesStream = mainAssembly.GetManifestResourceStream(domain + ".g.resources") ??
                                   throw new ApplicationException(domain + " assembly is not referenced");
 
-            var resourceReader = new ResourceReader(resourcesStream);
+            using (var resourceReader = new ResourceReader(resourcesStream))
+            {
+                // Keys are the lower-cased resource paths; the ignore-case comparisons cover both
+                // casings.
+                var appInformationEntries = resourceReader.Cast<DictionaryEntry>().Where(r =>
+                    r.Key.ToString().StartsWith("Resources/LocalizedInformation", StringComparison.OrdinalIgnoreCase) &&
+                    r.Key.ToString().EndsWith(".xaml", StringComparison.OrdinalIgnoreCase)).ToList();
 
-            // Keys are the lower-cased resource paths; the ignore-case comparisons cover both
-            // casings.
-            var appInformationEntries = resourceReader.Cast<DictionaryEntry>().Where(r =>
-                r.Key.ToString().StartsWith("Resources/LocalizedInformation", StringComparison.OrdinalIgnoreCase) &&
-                r.Key.ToString().EndsWith(".xaml", StringComparison.OrdinalIgnoreCase));
-
-            return appInformationEntries;
+                return appInformationEntries;
+            }
         }
 
         /// <summary>
