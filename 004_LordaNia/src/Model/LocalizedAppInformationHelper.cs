@@ -77,7 +77,7 @@ namespace LordaNia.Model
             var appInformations = new Dictionary<string, ResourceDictionary>();
 
             var resourceDictionaries =
-                GetResourceDictionaries(new List<DictionaryEntry>(GetAppInformationDictionary(assemblyName)));
+                GetResourceDictionaries(GetAppInformationDictionary(assemblyName));
 
             if (resourceDictionaries.Count > 0)
             {
@@ -104,7 +104,7 @@ namespace LordaNia.Model
         /// The entries are read into a list before the reader and its stream are closed; the stream
         /// values point into the loaded assembly's resources and stay readable.
         /// </summary>
-        private static IEnumerable<DictionaryEntry> GetAppInformationDictionary(string domain)
+        private static List<DictionaryEntry> GetAppInformationDictionary(string domain)
         {
             // Matching on the name plus "," keeps "App" from matching "App.Core"; a missing
             // assembly throws.
