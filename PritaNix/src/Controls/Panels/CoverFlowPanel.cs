@@ -49,10 +49,10 @@ namespace PritaNix.Controls.Panels
 
         private static void PropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var bannerControl = dependencyObject as CoverFlowPanel;
-            if (bannerControl == null) throw new Exception();
+            var panel = dependencyObject as CoverFlowPanel;
+            if (panel == null) throw new Exception();
             if (dependencyPropertyChangedEventArgs.Property == PositionProperty)
-                bannerControl.FixPosition = (int)dependencyPropertyChangedEventArgs.NewValue;
+                panel.FixPosition = (int)dependencyPropertyChangedEventArgs.NewValue;
         }
 
         private int FixPosition

@@ -53,9 +53,9 @@ namespace PritaNix.Controls.Panels
         private static void PropertyChangedCallback(
             DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            if (!(dependencyObject is SlideInTabView element)) throw new Exception();
+            if (!(dependencyObject is SlideInTabView tabView)) throw new Exception();
 
-            if (Equals(dependencyPropertyChangedEventArgs.Property, ViewProperty)) element.UpdateView();
+            if (Equals(dependencyPropertyChangedEventArgs.Property, ViewProperty)) tabView.UpdateView();
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace PritaNix.Controls.Panels
         /// The returned value is used as the Z-index, so a higher value is drawn on top. An outgoing
         /// view goes to Background and the incoming one to Foreground, so it slides in over it.
         /// </summary>
-        private static int GetPostion(Position position)
+        private static int GetPosition(Position position)
         {
             switch (position)
             {
@@ -169,7 +169,7 @@ namespace PritaNix.Controls.Panels
                 _currentSlide = null;
 
 
-            SetZIndex(element, GetPostion(Position.Background));
+            SetZIndex(element, GetPosition(Position.Background));
 
             var storyBoard = new DoubleAnimation
             {
@@ -216,7 +216,7 @@ namespace PritaNix.Controls.Panels
             element.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
 
             Show(element);
-            SetZIndex(element, GetPostion(Position.Foreground));
+            SetZIndex(element, GetPosition(Position.Foreground));
 
             var storyBoard = new DoubleAnimation
             {

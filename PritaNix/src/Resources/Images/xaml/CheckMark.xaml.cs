@@ -30,7 +30,7 @@ public partial class CheckMark : UserControl
     /// <summary>
     /// Derived from Bold: 40 when set, otherwise 20. Bindings get no change notice.
     /// </summary>
-    public double StokeThickness => Bold
+    public double StrokeThickness => Bold
         ? 40
         : 20;
 }
