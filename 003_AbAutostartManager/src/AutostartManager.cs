@@ -136,11 +136,11 @@ namespace AbAutostartManager
                     else
                     {
                         // For example folder "C:\Apps" and name "Tool" give "C:\Apps\Tool.exe".
-                        String completeExecuitionPath = Path.Combine(this._executionPath, this._applicationName + ".exe");
+                        String completeExecutionPath = Path.Combine(this._executionPath, this._applicationName + ".exe");
 
                         // The third argument ends up as the task's command-line parameters, so the
                         // application is started with "-m".
-                        st = new ScheduleTask(completeExecuitionPath, _applicationName, "-m");
+                        st = new ScheduleTask(completeExecutionPath, _applicationName, "-m");
                     }
 
                     st.CreateLogonTask();

@@ -124,9 +124,9 @@ namespace AbAutostartManager
         private ScheduledTasks st;
         private String applicationPath;
         private String taskName;
-        private String comment;
+        private String parameters;
 
-        public ScheduleTask(String applicationPath, String taskName, String comment)
+        public ScheduleTask(String applicationPath, String taskName, String parameters)
         {
 
             this.applicationPath = applicationPath;
@@ -140,7 +140,7 @@ namespace AbAutostartManager
 
 
             this.taskName = taskName;
-            this.comment = comment;
+            this.parameters = parameters;
             
                 try
                 {
@@ -258,9 +258,9 @@ namespace AbAutostartManager
 
         public void CreateTask(Trigger trigger, TaskFlags? taskFlags)
         {
-            List<Trigger> vTrigger = new List<Trigger>();
-            vTrigger.Add(trigger);
-            CreateTask(vTrigger, taskFlags);
+            List<Trigger> triggers = new List<Trigger>();
+            triggers.Add(trigger);
+            CreateTask(triggers, taskFlags);
         }
 
         /// <summary>
@@ -302,12 +302,10 @@ namespace AbAutostartManager
 
                 t.Priority = System.Diagnostics.ProcessPriorityClass.Normal;
 
-                if (comment != null)
+                if (parameters != null)
                 {
 
-                    // What this class calls "comment" becomes the command-line parameters of the
-                    // task.
-                    t.Parameters = comment;
+                    t.Parameters = parameters;
                 }
 
 
