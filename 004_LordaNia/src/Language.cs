@@ -477,18 +477,18 @@ namespace LordaNia
         /// </summary>
         private string GetBestInitialLanguage()
         {
-            var currentCultur = CultureInfo.CurrentCulture;
+            var currentCulture = CultureInfo.CurrentCulture;
 
             var availableLanguages = Languages;
 
             if (availableLanguages != null && availableLanguages.Count > 0)
             {
-                var foundLanguage = availableLanguages.Find(p => p.LanguageName == currentCultur.Name);
+                var foundLanguage = availableLanguages.Find(p => p.LanguageName == currentCulture.Name);
 
                 if (foundLanguage == null)
                 {
-                    var langParts = currentCultur.Name.Split('-');
-                    _logger?.Info($"Guessing best translation for: {currentCultur.Name}");
+                    var langParts = currentCulture.Name.Split('-');
+                    _logger?.Info($"Guessing best translation for: {currentCulture.Name}");
 
                     if (langParts.Length > 0)
                     {

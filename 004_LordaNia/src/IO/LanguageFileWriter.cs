@@ -30,14 +30,14 @@ namespace LordaNia.IO
             // "languagemeta" suffix and moves it to the top.
             rd.Add(language.AssemblyName + ".LanguageMeta", language);
 
-            foreach (var key in languageDic)
+            foreach (var entry in languageDic)
             {
                 // Empty values are left out of the file; a null value throws at Replace.
-                if (key.Value != string.Empty)
+                if (entry.Value != string.Empty)
                 {
                     // A translation key equal to the meta key throws here, since that key is
                     // already added. Line breaks stay in the value; the sorter keeps them.
-                    rd.Add(key.Key, key.Value.Replace(Environment.NewLine, "\n"));
+                    rd.Add(entry.Key, entry.Value.Replace(Environment.NewLine, "\n"));
                 }
             }
 
@@ -100,27 +100,27 @@ namespace LordaNia.IO
             {
                 originalFileContent.Save(writer);
             }
-            string fileContentCleared2 = File.ReadAllText(fileName);
-            string fileContentCleared3 = RemoveRestoreXmlEntities(fileContentCleared2, false);
-            File.WriteAllText(fileName, fileContentCleared3);
+            string writtenFileContent = File.ReadAllText(fileName);
+            string restoredFileContent = RemoveRestoreXmlEntities(writtenFileContent, false);
+            File.WriteAllText(fileName, restoredFileContent);
         }
 
         private static string RemoveRestoreXmlEntities(string content, bool replace)
         {
             // These markers must not occur in translations, or they would be turned into entities
             // when restored.
-            string rem = "|tttttt";
-            string rep = "tttttt|";
-            var replDict = new Dictionary<string, string>
+            string markerStart = "|tttttt";
+            string markerEnd = "tttttt|";
+            var placeholders = new Dictionary<string, string>
             {
-                { rem + "NEWLINE" + rep, "&#x0a;" }, // &#x0a; is using Newline 0x0a is replaces with &#x0a;
-                { rem + "AND" + rep, "&amp;" }, // "&" is not allowed by Xml writer without &amp;
-                { rem + "DELETE" + rep, "&#x7f;" },// &#x7f; is using delete 0x7f is replaces with &#x7f;
+                { markerStart + "NEWLINE" + markerEnd, "&#x0a;" }, // &#x0a; is using Newline 0x0a is replaces with &#x0a;
+                { markerStart + "AND" + markerEnd, "&amp;" }, // "&" is not allowed by Xml writer without &amp;
+                { markerStart + "DELETE" + markerEnd, "&#x7f;" },// &#x7f; is using delete 0x7f is replaces with &#x7f;
             };
 
-            foreach (var key in replDict.Keys)
+            foreach (var key in placeholders.Keys)
             {
-                content = replace ? content.Replace(replDict[key], key) : content.Replace(key, replDict[key]);
+                content = replace ? content.Replace(placeholders[key], key) : content.Replace(key, placeholders[key]);
             }
             return content;
         }

@@ -55,24 +55,24 @@ namespace LordaNia.Model
                     continue;
                 
                 //Language which should overwrite the library's language
-                var librarayLanguageFileValue = assemblyDictionary.Value;
+                var libraryLanguageFileValue = assemblyDictionary.Value;
 
                 var mainAppLanguageFileValue = mainAppLanguageFiles[mainAppLanguageFileKey];
                 if (mainAppLanguageFileValue == null || mainAppLanguageFileValue.Count == 0) continue;
 
                 // Key is resource name
-                var metaKey = InternalLanguageHelper.GetMetaKey(librarayLanguageFileValue);
+                var metaKey = InternalLanguageHelper.GetMetaKey(libraryLanguageFileValue);
                 foreach (var entry in ResourceDictionary.Keys)
                 {
-                    var resouceName = entry as string;
-                    if(string.IsNullOrEmpty(resouceName)) continue;
-                    if(resouceName.Equals(metaKey, StringComparison.OrdinalIgnoreCase)) continue;
+                    var resourceName = entry as string;
+                    if(string.IsNullOrEmpty(resourceName)) continue;
+                    if(resourceName.Equals(metaKey, StringComparison.OrdinalIgnoreCase)) continue;
 
-                    if (mainAppLanguageFileValue.Contains(resouceName))
+                    if (mainAppLanguageFileValue.Contains(resourceName))
                     {
                         // Changes the dictionary obtained from LocalizedAppInformationHelper in
                         // place.
-                        librarayLanguageFileValue[resouceName] = mainAppLanguageFileValue[resouceName];
+                        libraryLanguageFileValue[resourceName] = mainAppLanguageFileValue[resourceName];
                     }
                 }
             }

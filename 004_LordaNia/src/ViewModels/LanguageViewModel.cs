@@ -29,7 +29,7 @@ namespace LordaNia.ViewModels
         }
         #endregion
 
-        #region Tranlsation
+        #region Translation
         private void ReferenceOnLanguageChanged(LanguageMeta newLanguage)
         {
             // The setter does not notify; the change is announced only once Language raises
