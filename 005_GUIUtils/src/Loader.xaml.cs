@@ -71,7 +71,7 @@ namespace GuiUtils
             {
                 m_isLoading = true;
 
-                ((Storyboard)FindResource("mystoryboard")).Begin(this, true);
+                ((Storyboard)FindResource("RotationStoryboard")).Begin(this, true);
                 m_in.Begin(this);
             }
         }
@@ -88,7 +88,7 @@ namespace GuiUtils
                 m_isLoading = false;
 
                 // The rotation was begun controllable on this control, so it can be removed here.
-                ((Storyboard)FindResource("mystoryboard")).Remove(this);
+                ((Storyboard)FindResource("RotationStoryboard")).Remove(this);
                 m_out.Begin(this);
             }
             
@@ -102,7 +102,7 @@ namespace GuiUtils
             // Restarts the rotation each time it completes, until Stop clears the flag.
             if (IsLoading)
             {
-                ((Storyboard)FindResource("mystoryboard")).Begin(this, true);
+                ((Storyboard)FindResource("RotationStoryboard")).Begin(this, true);
             }
         }
 

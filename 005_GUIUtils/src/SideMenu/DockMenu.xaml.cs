@@ -1,4 +1,4 @@
-namespace GUIUtils.SideMenu
+namespace GuiUtils.SideMenu
 {
     using System.Windows;
     using System.Windows.Controls;
@@ -16,9 +16,9 @@ namespace GUIUtils.SideMenu
         /// Counts how many of the bar and the menu the pointer is inside. Each enter adds one and
         /// each leave removes one. The menu may close only when this is zero or less.
         /// </summary>
-        int i = 0;
-        bool menuOpend = false;
-        bool forceOpend;
+        int pointerInsideCount = 0;
+        bool menuOpened = false;
+        bool forceOpened;
 
         public DockMenu()
         {
@@ -27,22 +27,22 @@ namespace GUIUtils.SideMenu
 
         private void MenuBar_MouseEnter(object sender, MouseEventArgs e)
         {
-            i++;
+            pointerInsideCount++;
 
             // Begins the slide-out only from the closed state, so moving back onto the bar while
             // the menu is out does not restart it.
-            if (!menuOpend)
+            if (!menuOpened)
             {
                 Storyboard s = (Storyboard)FindResource("MenuBarEnter");
                 s.Begin(this);
             }
 
-            menuOpend = true;
+            menuOpened = true;
         }
 
         private void MenuBar_MouseLeave(object sender, MouseEventArgs e)
         {
-            i--;
+            pointerInsideCount--;
 
             // The close check runs 100 ms later, when the worker completes. Moving from the bar to
             // the menu gives a leave and then an enter, so the count is back above zero before the
@@ -59,12 +59,12 @@ namespace GUIUtils.SideMenu
         {
             // Closes only when the pointer is outside both parts, the menu is out and it is not
             // pinned.
-            if (i <= 0)
-                if (menuOpend && !forceOpend)
+            if (pointerInsideCount <= 0)
+                if (menuOpened && !forceOpened)
                 {
                     Storyboard s = (Storyboard)FindResource("MenuLeave");
                     s.Begin(this);
-                    menuOpend = false;
+                    menuOpened = false;
                 }
         }
 
@@ -78,12 +78,12 @@ namespace GUIUtils.SideMenu
         /// </summary>
         private void Menu_MouseEnter(object sender, MouseEventArgs e)
         {
-            i++;
+            pointerInsideCount++;
         }
 
         private void Menu_MouseLeave(object sender, MouseEventArgs e)
         {
-            i--;
+            pointerInsideCount--;
 
             BackgroundWorker w = new BackgroundWorker();
 
@@ -98,27 +98,27 @@ namespace GUIUtils.SideMenu
         {
             get
             {
-                return forceOpend;
+                return forceOpened;
             }
             set
             {
-                forceOpend = value;
+                forceOpened = value;
 
                 // When pinned, the menu sits just right of the bar and the content starts after
                 // both. With a bar of 40 and a menu of 200, the menu margin is 40 and the content
                 // margin is 240.
-                if (forceOpend)
+                if (forceOpened)
                 {
                     Menu.Margin = new Thickness(MenuBar.Width, 0, 0, 0);
                     ContentGrid.Margin = new Thickness(MenuBar.Width + Menu.Width, 0, 0, 0);
-                    menuOpend = true;
+                    menuOpened = true;
 
                     Storyboard s = (Storyboard)FindResource("MenuFixed");
                     s.Begin(this);
                 }
                 else
                 {
-                    // menuOpend stays true, so after unpinning the menu slides back on the next
+                    // menuOpened stays true, so after unpinning the menu slides back on the next
                     // leave once the count reaches zero.
                     ContentGrid.Margin = new Thickness(MenuBar.Width, 0, 0, 0);
 
@@ -174,7 +174,7 @@ namespace GUIUtils.SideMenu
                 // With a bar of 40 and a menu of 200, the left margin is -160.
                 Menu.Margin = new Thickness(MenuBar.Width - Menu.Width, 0, 0, 0);
 
-                if (forceOpend)
+                if (forceOpened)
                     ContentGrid.Margin = new Thickness(MenuBar.Width + Menu.Width, 0, 0, 0);
                 else
                     ContentGrid.Margin = new Thickness(MenuBar.Width, 0, 0, 0);
@@ -227,7 +227,7 @@ namespace GUIUtils.SideMenu
                 // Same layout and key-frame update as MenuBarWidth. Keep both setters in step.
                 Menu.Margin = new Thickness(MenuBar.Width - Menu.Width, 0, 0, 0);
 
-                if (forceOpend)
+                if (forceOpened)
                     ContentGrid.Margin = new Thickness(MenuBar.Width + Menu.Width, 0, 0, 0);
                 else
                     ContentGrid.Margin = new Thickness(MenuBar.Width, 0, 0, 0);

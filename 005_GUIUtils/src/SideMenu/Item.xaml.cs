@@ -51,7 +51,7 @@ namespace GuiUtils.SideMenu
         /// LengthConverter lets markup give the thickness with units.
         /// </summary>
         [TypeConverter(typeof(LengthConverter))]
-        public double SelectedBordereThickness
+        public double SelectedBorderThickness
         {
             get { return m_selectedRect.StrokeThickness; }
             set { m_selectedRect.StrokeThickness = value; }
@@ -72,7 +72,7 @@ namespace GuiUtils.SideMenu
         }
 
         [TypeConverter(typeof(LengthConverter))]
-        public double MouseOverBordereThickness
+        public double MouseOverBorderThickness
         {
             get { return m_mouseOverRect.StrokeThickness; }
             set { m_mouseOverRect.StrokeThickness = value; }
