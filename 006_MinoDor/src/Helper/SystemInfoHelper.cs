@@ -231,10 +231,10 @@ namespace MinoDor.Helper
             if (!string.IsNullOrEmpty(executableFile) && File.Exists(executableFile))
             {
                 // This file will be written to a temp file and will be deleted after it has been added to a zip file
-                string temp2File = Path.Combine(Path.GetTempPath(), "SystemInformation.nfo");
-                if (File.Exists(temp2File))
+                string nfoFile = Path.Combine(Path.GetTempPath(), "SystemInformation.nfo");
+                if (File.Exists(nfoFile))
                 {
-                    File.Delete(temp2File);
+                    File.Delete(nfoFile);
                 }
 
                 Process p;
@@ -243,7 +243,7 @@ namespace MinoDor.Helper
                     StartInfo = new ProcessStartInfo()
                     {
                         FileName = executableFile,
-                        Arguments = "/nfo \"" + temp2File + "\"",
+                        Arguments = "/nfo \"" + nfoFile + "\"",
                         UseShellExecute = false,
                         RedirectStandardOutput = true,
                         RedirectStandardError = true,
@@ -254,18 +254,18 @@ namespace MinoDor.Helper
                 string error = null;
                 // Both streams are drained on separate threads so that a full pipe buffer cannot
                 // block msinfo32 before it exits.
-                Thread tError = new Thread(delegate ()
+                Thread errorReader = new Thread(delegate ()
                 {
                     error = p.StandardError.ReadToEnd();
                 });
-                tError.Start();
+                errorReader.Start();
 
                 string output = null;
-                Thread tOut = new Thread(delegate ()
+                Thread outputReader = new Thread(delegate ()
                 {
                     output = p.StandardOutput.ReadToEnd();
                 });
-                tOut.Start();
+                outputReader.Start();
 
                 int exitCode = -1;
 
@@ -273,16 +273,16 @@ namespace MinoDor.Helper
                 exitCode = p.ExitCode;
 
                 // Joined after the exit so the captured stderr text is complete before it is used.
-                tOut.Join();
+                outputReader.Join();
 
-                tError.Join();
+                errorReader.Join();
 
                 p.Close();
 
                 // Check exit code after writing msinfo32 file on disk
                 if (exitCode == 0)
                 {
-                    return temp2File;
+                    return nfoFile;
                 }
                 else if (!string.IsNullOrWhiteSpace(error))
                 {

@@ -563,11 +563,11 @@ public abstract class SettingsViewModelBase : BaseViewModel
         // The continuation runs on whatever scheduler is current, and it sets bound properties
         // from there. Only the final continuation is forced back onto the captured synchronization
         // context.
-        t.ContinueWith(task1 =>
+        t.ContinueWith(writeTask =>
         {
             // A write that threw or was cancelled goes down the else branch like one that returned
             // false: reading Result on such a task would throw.
-            if (task1.Status == TaskStatus.RanToCompletion && task1.Result)
+            if (writeTask.Status == TaskStatus.RanToCompletion && writeTask.Result)
             {
                 var key = Application.Current.TryFindResource("MinoDor.SupportSettings.SystemInfoCollectionSucces") as string;
                 if (!string.IsNullOrEmpty(key))
@@ -577,9 +577,9 @@ public abstract class SettingsViewModelBase : BaseViewModel
             else
             {
                 // Exception is set only when the write threw.
-                if (task1.Exception != null)
+                if (writeTask.Exception != null)
                 {
-                    foreach (var exception in task1.Exception.GetInnerExceptions())
+                    foreach (var exception in writeTask.Exception.GetInnerExceptions())
                     {
                         Logger?.Error("Error while exporting SystemInformation:", exception);
                     }
