@@ -69,7 +69,7 @@ namespace StartupLogic
         private const string PoliciesKey = @"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer\Run";
 
         /// <summary>A command line that starts with rundll32 keeps it as its path and the rest as arguments.</summary>
-        protected static readonly string rootpath_un = System.IO.Path.Combine(Environment.SystemDirectory, "rundll32.exe");
+        protected static readonly string rundll32Path = System.IO.Path.Combine(Environment.SystemDirectory, "rundll32.exe");
 
         /// <summary>The types that start for the current user only.</summary>
         public static readonly List<AutorunType> OneUserAutorunType = new List<AutorunType>

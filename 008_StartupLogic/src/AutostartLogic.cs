@@ -225,7 +225,7 @@ namespace StartupLogic
             // if the registry information is fine then add an entry to the config entry list
             // if not delete the existing entry
 
-            bool[] aAdministorShared = new bool[]
+            bool[] aAdministratorShared = new bool[]
             {
                 true,
                 false
@@ -233,7 +233,7 @@ namespace StartupLogic
 
             // The shared pass must come first. Reversing the order would keep duplicates and
             // delete nothing.
-            foreach (bool bAdministratorShared in aAdministorShared)
+            foreach (bool bAdministratorShared in aAdministratorShared)
             {
                 foreach (AutorunType autorunType in autorunTypes)
                 {
@@ -337,13 +337,13 @@ namespace StartupLogic
             // create an config autostart entry with the path in it
             // if its none of those the mark it as an command line entry
 
-            bool[] aAdministorShared = new bool[]
+            bool[] aAdministratorShared = new bool[]
             {
                 true,
                 false
             };
 
-            foreach (bool bAdministratorShared in aAdministorShared)
+            foreach (bool bAdministratorShared in aAdministratorShared)
             {
                 foreach (AutorunType autorunType in AutostartLogic.m_aAutostartTypesFolder)
                 {
@@ -388,7 +388,7 @@ namespace StartupLogic
 
                                     string extension = Path.GetExtension(fullPath);
 
-                                    AutostartFolderEntry newEntrie = null;
+                                    AutostartFolderEntry newEntry = null;
 
                                     // Only .lnk files are resolved to their target and arguments.
                                     // Any other file, or a shortcut that fails to load, is kept
@@ -401,7 +401,7 @@ namespace StartupLogic
                                             Shortcut shortcut = new Shortcut();
                                             shortcut.Load(fullPath);
 
-                                            newEntrie = new AutostartFolderEntry(
+                                            newEntry = new AutostartFolderEntry(
                                                 autorunType,
                                                 bAdministratorShared,
                                                 lnkName,
@@ -415,7 +415,7 @@ namespace StartupLogic
                                             if (Logger != null)
                                                 Logger.Error(ex);
 
-                                            newEntrie = new AutostartFolderEntry(
+                                            newEntry = new AutostartFolderEntry(
                                                 autorunType,
                                                 bAdministratorShared,
                                                 lnkName,
@@ -427,7 +427,7 @@ namespace StartupLogic
                                     }
                                     else
                                     {
-                                        newEntrie = new AutostartFolderEntry(
+                                        newEntry = new AutostartFolderEntry(
                                             autorunType,
                                             bAdministratorShared,
                                             lnkName,
@@ -437,16 +437,16 @@ namespace StartupLogic
                                             true);
                                     }
 
-                                    if (newEntrie != null)
+                                    if (newEntry != null)
                                     {
-                                        if (!bAdministratorShared && configEntryList.Contains(newEntrie))
+                                        if (!bAdministratorShared && configEntryList.Contains(newEntry))
                                         {
-                                            newEntrie.Delete();
+                                            newEntry.Delete();
                                             continue;
                                         }
                                         else
                                         {
-                                            configEntryList.Add(newEntrie);
+                                            configEntryList.Add(newEntry);
                                         }
                                     }
                                 }
@@ -483,13 +483,13 @@ namespace StartupLogic
             // if the registry information is fine then add an entry to the config entry list
             // if not delete the existing entry
 
-            bool[] aAdministorShared = new bool[]
+            bool[] aAdministratorShared = new bool[]
             {
                 true,
                 false
             };
 
-            foreach (bool bAdministratorShared in aAdministorShared)
+            foreach (bool bAdministratorShared in aAdministratorShared)
             {
                 foreach (AutorunType autorunType in AutostartLogic.m_aAutostartTypesRegistrySpecial)
                 {

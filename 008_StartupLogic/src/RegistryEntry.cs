@@ -47,32 +47,32 @@ namespace StartupLogic {
          arguments = string.Empty;
 
          if (!string.IsNullOrEmpty(path)) {
-            string newP = path;
+            string commandLine = path;
             // A leading quote is tried first. The quoted part is accepted as the path only if that
             // file exists, and whatever follows the closing quote becomes the arguments.
             bool quotationMarks = path[0] == '\"';
             if (quotationMarks) {
-               newP = path.Substring(1);
-               int second_quotation = newP.IndexOf('\"', 0);
+               commandLine = path.Substring(1);
+               int second_quotation = commandLine.IndexOf('\"', 0);
                if (second_quotation > -1) {
-                  string exePath = newP.Substring(0, second_quotation);
+                  string exePath = commandLine.Substring(0, second_quotation);
                   if (File.Exists(exePath)) {
                      newPath = exePath;
                      // The check is against the full string, which is one character longer than
                      // the text after the opening quote. So when the closing quote is the last
                      // character, the arguments are an empty substring rather than an exception.
                      if (path.Length > (second_quotation + 1)) {
-                        arguments = newP.Substring(second_quotation + 1).Trim(' ');
+                        arguments = commandLine.Substring(second_quotation + 1).Trim(' ');
                      }
                      return;
                   } else {
                      // If the quoted part is not an existing file and an odd number of quotes
                      // remain, the trailing quote is dropped. This lets a command line that is
                      // fully wrapped in quotes fall through to the unquoted checks below.
-                     if( newP.EndsWith("\"")) {
-                        int remainingCountOfOddQuotes = newP.Count(IsQuote) % 2;
+                     if( commandLine.EndsWith("\"")) {
+                        int remainingCountOfOddQuotes = commandLine.Count(IsQuote) % 2;
                         if( remainingCountOfOddQuotes != 0 ) {
-                           newP = newP.Substring(0, newP.Length - 1); 
+                           commandLine = commandLine.Substring(0, commandLine.Length - 1); 
                         }
                      }
                   }
@@ -80,16 +80,16 @@ namespace StartupLogic {
             }
 
             // quotes are optional, check if exe exists...
-            if (File.Exists(newP)) {
-               newPath = newP;
+            if (File.Exists(commandLine)) {
+               newPath = commandLine;
                return;
             }
 
             // Split args to find exe file...
-            int index = newP.IndexOf(" ", 0, StringComparison.InvariantCultureIgnoreCase); // find first space.
+            int index = commandLine.IndexOf(" ", 0, StringComparison.InvariantCultureIgnoreCase); // find first space.
 
             if (index > -1) {
-               string root = newP.Substring(0, index);
+               string root = commandLine.Substring(0, index);
                // find first directory...
                if (root.Length == 2 && root.EndsWith(":") && Char.IsLetter(root[0])) {
                   int newIndex; // no quotes...
@@ -97,51 +97,51 @@ namespace StartupLogic {
                   // space is no longer an existing directory, the remainder is resolved by quote
                   // search and then by extension search.
                   while (true) {
-                     newIndex = newP.IndexOf(" ", index + 1, StringComparison.InvariantCultureIgnoreCase);
+                     newIndex = commandLine.IndexOf(" ", index + 1, StringComparison.InvariantCultureIgnoreCase);
                      if (newIndex > -1) {
-                        root = newP.Substring(0, newIndex + 1);
+                        root = commandLine.Substring(0, newIndex + 1);
                         if (!Directory.Exists(root)) {
                            // Check...
-                           FindPath(newP, index, out newPath, out arguments);
+                           FindPath(commandLine, index, out newPath, out arguments);
                            if (!string.IsNullOrEmpty(newPath)) {
                               return;
                            } else {
-                              SearchPath(newP, out newPath, out arguments);
+                              SearchPath(commandLine, out newPath, out arguments);
                               return;
                            }
                         }
                         index = newIndex;
                      } else {
-                        FindPath(newP, index, out newPath, out arguments);
+                        FindPath(commandLine, index, out newPath, out arguments);
                         if (!string.IsNullOrEmpty(newPath)) {
                            return;
                         } else {
-                           SearchPath(newP, out newPath, out arguments);
+                           SearchPath(commandLine, out newPath, out arguments);
                            return;
                         }
                      }
                   }
                } else {
-                  FindPath(newP, out newPath, out arguments);
+                  FindPath(commandLine, out newPath, out arguments);
                   return;
                }
             } else {
-               FindPath(newP, out newPath, out arguments);
+               FindPath(commandLine, out newPath, out arguments);
             }
          }
       }
 
-      private static void FindPath(string newP, out string path, out string arguments) {
-         // rootpath_un is matched case-insensitively as a prefix. On a match, the rest of the
+      private static void FindPath(string commandLine, out string path, out string arguments) {
+         // rundll32Path is matched case-insensitively as a prefix. On a match, the rest of the
          // string, trimmed of spaces, becomes the arguments.
-         string root = rootpath_un;
-         if (newP.StartsWith(root, StringComparison.OrdinalIgnoreCase)) {
+         string root = rundll32Path;
+         if (commandLine.StartsWith(root, StringComparison.OrdinalIgnoreCase)) {
             path = root;
-            arguments = newP.Substring(root.Length);
+            arguments = commandLine.Substring(root.Length);
             arguments = arguments.Trim(' ');
             return;
          }
-         SearchPath(newP, out path, out arguments);
+         SearchPath(commandLine, out path, out arguments);
       }
 
       /// <summary>
@@ -149,11 +149,11 @@ namespace StartupLogic {
       /// ".exe", but only if something follows the extension. Otherwise the whole string is the
       /// path and the arguments stay empty.
       /// </summary>
-      private static void SearchPath(string newP, out string path, out string arguments) {
+      private static void SearchPath(string commandLine, out string path, out string arguments) {
          path = string.Empty;
          arguments = string.Empty;
-         if (!string.IsNullOrEmpty(newP)) {
-            string checkPath = newP;
+         if (!string.IsNullOrEmpty(commandLine)) {
+            string checkPath = commandLine;
             // try first: '.dll' (*.dll,3 | *.dll,-3)
             int index = checkPath.IndexOf(".dll", StringComparison.InvariantCultureIgnoreCase);
             // Example: "shell32.dll,3" gives path "shell32.dll" and arguments ",3". A string
@@ -463,8 +463,8 @@ namespace StartupLogic {
          RemoveData(kr, r, name);
       }
 
-      private static bool IsQuote(char qu) {
-         return qu == '\"';
+      private static bool IsQuote(char character) {
+         return character == '\"';
       }
 
       /// <summary>

@@ -104,10 +104,9 @@ namespace StartupLogic
             
 			IRegisteredTask rt = tf.GetTask(Name);
 
-			ITaskDefinition def = ts.NewTask(0);
-			// The definition from NewTask is discarded here; edits are made on the registered
-			// task's own definition and only take effect once it is registered again.
-			def = rt.Definition;
+			// Edits are made on the registered task's own definition and only take effect once it
+			// is registered again.
+			ITaskDefinition def = rt.Definition;
 
 			bool modify = false;
 
@@ -242,8 +241,7 @@ namespace StartupLogic
 
                 IRegisteredTask rt = tf.GetTask(Name);
 
-                ITaskDefinition def = ts.NewTask(0);
-                def = rt.Definition;
+                ITaskDefinition def = rt.Definition;
 
                 bool modify = false;
 
