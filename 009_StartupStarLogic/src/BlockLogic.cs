@@ -26,12 +26,12 @@ namespace StartupStarLogic
                 lock (lockObject)
                 {
                     this.logger = logger;
-                    var background_dir = Path.GetDirectoryName(file);
+                    var directory = Path.GetDirectoryName(file);
                     // Inserts the block extension before the original extension, so the new file
                     // never replaces the older format's file.
-                    string background_file_name = Path.GetFileNameWithoutExtension(file) + SR.BlockFileExtension + Path.GetExtension(file);
-                    if (background_dir != null)
-                        blockFile = Path.Combine(background_dir, background_file_name);
+                    string blockFileName = Path.GetFileNameWithoutExtension(file) + SR.BlockFileExtension + Path.GetExtension(file);
+                    if (directory != null)
+                        blockFile = Path.Combine(directory, blockFileName);
 
                     // When the path has no directory, blockFile stays null and File.Exists returns
                     // false, so the list starts out empty.
@@ -179,9 +179,9 @@ namespace StartupStarLogic
                 if (blockedItems == null)
                     blockedItems = new ThreadSafeObservableCollection<BlockEntry>();
 
-                var background_dir = Path.GetDirectoryName(blockFile);
+                var directory = Path.GetDirectoryName(blockFile);
                 string uebergang_file_name = Path.GetFileNameWithoutExtension(blockFile) + SR.UebergangExtension;
-                string uebergang_file = Path.Combine(background_dir, uebergang_file_name);
+                string uebergang_file = Path.Combine(directory, uebergang_file_name);
 
                 // Unlike BackupLogic, a failed copy here is not caught, so it escapes to the
                 // caller.

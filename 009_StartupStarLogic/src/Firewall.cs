@@ -42,27 +42,27 @@ namespace StartupStarLogic
         {
             add
             {
-                AutostartAdded nv = this.added;
-                AutostartAdded asv;
+                AutostartAdded observed = this.added;
+                AutostartAdded expected;
                 do
                 {
-                    asv = nv;
-                    AutostartAdded val = (AutostartAdded)Delegate.Combine(asv, value);
-                    nv = global::System.Threading.Interlocked.CompareExchange<AutostartAdded>(ref this.added, val, asv);
+                    expected = observed;
+                    AutostartAdded updated = (AutostartAdded)Delegate.Combine(expected, value);
+                    observed = global::System.Threading.Interlocked.CompareExchange<AutostartAdded>(ref this.added, updated, expected);
                 }
-                while ((object)nv != asv);
+                while ((object)observed != expected);
             }
             remove
             {
-                AutostartAdded nv = this.added;
-                AutostartAdded asv;
+                AutostartAdded observed = this.added;
+                AutostartAdded expected;
                 do
                 {
-                    asv = nv;
-                    AutostartAdded val = (AutostartAdded)Delegate.Remove(asv, value);
-                    nv = global::System.Threading.Interlocked.CompareExchange<AutostartAdded>(ref this.added, val, asv);
+                    expected = observed;
+                    AutostartAdded updated = (AutostartAdded)Delegate.Remove(expected, value);
+                    observed = global::System.Threading.Interlocked.CompareExchange<AutostartAdded>(ref this.added, updated, expected);
                 }
-                while ((object)nv != asv);
+                while ((object)observed != expected);
             }
         }
 
@@ -79,36 +79,36 @@ namespace StartupStarLogic
         /// one Ignore call suppresses only one report. The handler is invoked outside the lock so a
         /// slow subscriber does not hold up other watcher threads or Ignore callers.
         /// </summary>
-        private void NewEntrySub(AutostartEntry asv, bool firewallIsEnabled)
+        private void NewEntrySub(AutostartEntry entry, bool firewallIsEnabled)
         {
             lock (this.objectLock)
             {
                 Location location = Location.Unknown;
-                if (asv is AutostartFolderEntry)
+                if (entry is AutostartFolderEntry)
                 {
                     location = Location.Folder;
                 }
-                else if (asv is RegistryEntry)
+                else if (entry is RegistryEntry)
                 {
                     location = Location.Registry;
                 }
-                else if (asv is TaskSchedulerEntry)
+                else if (entry is TaskSchedulerEntry)
                 {
                     location = Location.Taskscheduler;
                 }
                 // The location is derived from the runtime type of the entry. Any other subclass
                 // stays Unknown, and an ignore item only matches when its location agrees.
-                IgnoreItem asb = this.ignoreItems.Find((IgnoreItem item) => item.EqualsAutostart(asv, location));
-                if (asb != null)
+                IgnoreItem ignoreItem = this.ignoreItems.Find((IgnoreItem item) => item.EqualsAutostart(entry, location));
+                if (ignoreItem != null)
                 {
-                    this.ignoreItems.Remove(asb);
+                    this.ignoreItems.Remove(ignoreItem);
                     return;
                 }
             }
             var handler = this.added;
             if (handler != null)
             {
-                handler(asv, firewallIsEnabled);
+                handler(entry, firewallIsEnabled);
             }
         }
 
@@ -310,12 +310,12 @@ namespace StartupStarLogic
         /// The incoming flag is ignored. The blocked state is always recomputed, which also deletes
         /// the entry if it is blocked.
         /// </summary>
-        private void OnTaskAdd(AutostartEntry en, bool dummyButEw)
+        private void OnTaskAdd(AutostartEntry entry, bool reportedBlocked)
         {
-            if (en != null)
+            if (entry != null)
             {
-                bool ewb = this.IsBlocked(en);
-                this.NewEntrySub(en, ewb);
+                bool blocked = this.IsBlocked(entry);
+                this.NewEntrySub(entry, blocked);
             }
         }
 
@@ -323,9 +323,9 @@ namespace StartupStarLogic
         /// Callback for new registry values. Watchers without a name, and empty paths or values,
         /// are dropped, as is any name that is not an AutorunType.
         /// </summary>
-        private void NewEntrySub(RegistrySystemWatcher regsw, string path, string line)
+        private void NewEntrySub(RegistrySystemWatcher watcher, string path, string line)
         {
-            if (regsw == null || String.IsNullOrEmpty(regsw.Name))
+            if (watcher == null || String.IsNullOrEmpty(watcher.Name))
             {
                 return;
             }
@@ -336,12 +336,12 @@ namespace StartupStarLogic
 
             AutorunType type;
             // Parsing ignores case, so the watcher name need not match the enum's casing.
-            bool ok = Enum.TryParse(regsw.Name, true, out type);
+            bool ok = Enum.TryParse(watcher.Name, true, out type);
             if (ok)
             {
-                RegistryEntry ase = new RegistryEntry(type, true, path, line);
-                bool ewb = this.IsBlocked(ase);
-                this.NewEntrySub(ase, ewb);
+                RegistryEntry entry = new RegistryEntry(type, true, path, line);
+                bool blocked = this.IsBlocked(entry);
+                this.NewEntrySub(entry, blocked);
             }
         }
 
@@ -373,11 +373,11 @@ namespace StartupStarLogic
                 FileAttributes attributes = File.GetAttributes(fullName);
                 if ((attributes & FileAttributes.Directory) != FileAttributes.Directory)
                 {
-                    AutostartEntry ase = this.CreateItem(fullName, AutorunType.Startup);
-                    if (ase != null)
+                    AutostartEntry entry = this.CreateItem(fullName, AutorunType.Startup);
+                    if (entry != null)
                     {
-                        bool ewb = this.IsBlocked(ase);
-                        this.NewEntrySub(ase, ewb);
+                        bool blocked = this.IsBlocked(entry);
+                        this.NewEntrySub(entry, blocked);
                     }
                 }
             }
@@ -394,11 +394,11 @@ namespace StartupStarLogic
                 FileAttributes attributes = File.GetAttributes(fullName);
                 if ((attributes & FileAttributes.Directory) != FileAttributes.Directory)
                 {
-                    AutostartEntry ase = this.CreateItem(fullName, AutorunType.CommonStartup);
-                    if (ase != null)
+                    AutostartEntry entry = this.CreateItem(fullName, AutorunType.CommonStartup);
+                    if (entry != null)
                     {
-                        bool ewb = this.IsBlocked(ase);
-                        this.NewEntrySub(ase, ewb);
+                        bool blocked = this.IsBlocked(entry);
+                        this.NewEntrySub(entry, blocked);
                     }
                 }
             }
@@ -418,15 +418,15 @@ namespace StartupStarLogic
                 List<BlockEntry> list = new List<BlockEntry>(this.blockLogic.BlockedItems);
                 if (list.Count > 0)
                 {
-                    BlockEntry entry2 = null;
+                    BlockEntry blockEntry = null;
                     // An exact match is tried first. Only if none is found is a match that ignores
                     // the path accepted.
-                    entry2 = list.Find((BlockEntry be) => be.Equals(entry));
-                    if (entry2 == null)
+                    blockEntry = list.Find((BlockEntry be) => be.Equals(entry));
+                    if (blockEntry == null)
                     {
-                        entry2 = list.Find((BlockEntry be) => be.EqualsIgnorePath(entry));
+                        blockEntry = list.Find((BlockEntry be) => be.EqualsIgnorePath(entry));
                     }
-                    if (entry2 != null)
+                    if (blockEntry != null)
                     {
                         // An IOException is retried once after one second, since the file may
                         // still be in use right after creation. Other exceptions from the first
@@ -460,7 +460,7 @@ namespace StartupStarLogic
         /// </summary>
         private AutostartEntry CreateItem(string fullName, AutorunType type)
         {
-            AutostartFolderEntry ase = null;
+            AutostartFolderEntry entry = null;
             if (String.IsNullOrEmpty(fullName))
             {
                 if (this.logger != null)
@@ -504,7 +504,7 @@ namespace StartupStarLogic
                                 sc.Load(fullName);
                             }
 
-                            ase = new AutostartFolderEntry(type, true, filenameExtCut, sc.Path, sc.Arguments, fullName, false);
+                            entry = new AutostartFolderEntry(type, true, filenameExtCut, sc.Path, sc.Arguments, fullName, false);
                         }
                         catch (Exception ex)
                         {
@@ -512,16 +512,16 @@ namespace StartupStarLogic
                             {
                                 this.logger.Error(ex);
                             }
-                            ase = new AutostartFolderEntry(type, true, filenameExtCut, fullName, String.Empty, fullName, true);
+                            entry = new AutostartFolderEntry(type, true, filenameExtCut, fullName, String.Empty, fullName, true);
                         }
                     }
                     else
                     {
-                        ase = new AutostartFolderEntry(type, true, filenameExtCut, fullName, String.Empty, fullName, true);
+                        entry = new AutostartFolderEntry(type, true, filenameExtCut, fullName, String.Empty, fullName, true);
                     }
                 }
             }
-            return ase;
+            return entry;
         }
 
         private sealed partial class IgnoreItem

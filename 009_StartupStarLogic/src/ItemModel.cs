@@ -30,25 +30,25 @@ namespace StartupStarLogic
         {
             add
             {
-                PropertyChangedEventHandler ladd = this.propertyChanged;
+                PropertyChangedEventHandler observed = this.propertyChanged;
                 PropertyChangedEventHandler current;
                 do
                 {
-                    current = ladd;
-                    PropertyChangedEventHandler cladd = (PropertyChangedEventHandler)global::System.Delegate.Combine(current, value);
-                    ladd = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, cladd, current);
-                } while ((object)ladd != current);
+                    current = observed;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)global::System.Delegate.Combine(current, value);
+                    observed = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, current);
+                } while ((object)observed != current);
             }
             remove
             {
-                PropertyChangedEventHandler ladd = this.propertyChanged;
+                PropertyChangedEventHandler observed = this.propertyChanged;
                 PropertyChangedEventHandler current;
                 do
                 {
-                    current = ladd;
-                    PropertyChangedEventHandler cladd = (PropertyChangedEventHandler)global::System.Delegate.Remove(current, value);
-                    ladd = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, cladd, current);
-                } while ((object)ladd != current);
+                    current = observed;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)global::System.Delegate.Remove(current, value);
+                    observed = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref this.propertyChanged, updated, current);
+                } while ((object)observed != current);
             }
         }
 

@@ -82,18 +82,18 @@ namespace StartupStarLogic.Backup
             else if (OldEntry != null)
                 oneEntry = OldEntry;
 
-            var other1 = other.NewEntry;
-            var other2 = other.OldEntry;
+            var otherNewEntry = other.NewEntry;
+            var otherOldEntry = other.OldEntry;
 
-            if (other1 != null && other2 != null)
+            if (otherNewEntry != null && otherOldEntry != null)
             {
-                if (other1.Equals(other2))
-                    otherEntry = other1;
+                if (otherNewEntry.Equals(otherOldEntry))
+                    otherEntry = otherNewEntry;
             }
-            else if (other1 != null)
-                otherEntry = other1;
-            else if (other2 != null)
-                otherEntry = other2;
+            else if (otherNewEntry != null)
+                otherEntry = otherNewEntry;
+            else if (otherOldEntry != null)
+                otherEntry = otherOldEntry;
 
             // When this item has no single entry the result is false, so two such items are never
             // equal.

@@ -101,9 +101,9 @@ namespace StartupStarLogic.Backup
             if (backups.Items == null)
                 backups.Items = new ThreadSafeObservableCollection<BackupItem>();
 
-            var background_dir = Path.GetDirectoryName(file);
+            var directory = Path.GetDirectoryName(file);
             string uebergang_file_name = Path.GetFileNameWithoutExtension(file) + SR.UebergangExtension;
-            string uebergang_file = Path.Combine(background_dir, uebergang_file_name);
+            string uebergang_file = Path.Combine(directory, uebergang_file_name);
 
             try
             {
