@@ -9,7 +9,7 @@ namespace StartupStar
         public const string Comma = ",";
         public const string Colon = ":";
         public const string Semicolon = ";";
-        public const string Seperator = " - ";
+        public const string Separator = " - ";
 
         /// <summary>
         /// The setting key strings are stored names; changing them loses values saved before.

@@ -22,7 +22,7 @@ namespace StartupStar.Controller
 {
     /// <summary>
     /// Central autostart watcher. Its static state is loaded once by the static constructor. Block
-    /// and allow list changes are serialized on _lock and suspicious folder changes on _susLock.
+    /// and allow list changes are serialized on _lock and suspicious folder changes on _suspiciousFoldersLock.
     /// </summary>
     public static class FirewallController
     {
@@ -35,7 +35,7 @@ namespace StartupStar.Controller
         /// <summary>
         /// Kept separate from _lock so folder-list edits never wait on block or allow list updates.
         /// </summary>
-        private static readonly object _susLock = new object();
+        private static readonly object _suspiciousFoldersLock = new object();
         /// <summary>
         /// These registry locations are watched on every system. The 64-bit list is added only when
         /// a WOW64 directory exists.
@@ -318,15 +318,15 @@ namespace StartupStar.Controller
                 _watcherTaskSchedulerAutorun.Deleted += WatcherEntryChanged;
             }
 
-            foreach (var ar in _autoRun)
+            foreach (var autorunType in _autoRun)
             {
                 // Each key is handled in its own try block, so one failing location does not stop
                 // the watchers for the others.
                 try
                 {
-                    var key = AutostartEntry.RegistryPathOfItem(ar, true);
+                    var key = AutostartEntry.RegistryPathOfItem(autorunType, true);
 
-                    var registry = AutostartEntry.RootKeyOfItem(ar)
+                    var registry = AutostartEntry.RootKeyOfItem(autorunType)
                         .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                     // A missing key is skipped without a watcher. It is never watched later, even
                     // if it is created afterwards.
@@ -334,7 +334,7 @@ namespace StartupStar.Controller
 
                     // The watcher name is the enum text. Watcher_NewRegistryItem parses it back to
                     // an AutorunType, so the two must stay in sync.
-                    var watcher = new RegistrySystemWatcher(registry, ar.ToString());
+                    var watcher = new RegistrySystemWatcher(registry, autorunType.ToString());
                     watcher.Error += Watcher_Error;
                     watcher.NewRegistryItem += Watcher_NewRegistryItem;
                     watcher.ChangeRegistryItem += WatcherOnChangeRegistryItem;
@@ -351,17 +351,17 @@ namespace StartupStar.Controller
             // The 64-bit key watchers are added only on 64-bit systems.
             if (AbCommons.Helper.WindowsVersionHelper.is64bit())
             {
-                foreach (var ar in _autoRun64bit)
+                foreach (var autorunType in _autoRun64bit)
                 {
                     try
                     {
-                        var key = AutostartEntry.RegistryPathOfItem(ar, true);
+                        var key = AutostartEntry.RegistryPathOfItem(autorunType, true);
 
-                        var registry = AutostartEntry.RootKeyOfItem(ar)
+                        var registry = AutostartEntry.RootKeyOfItem(autorunType)
                             .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                         if (registry == null) continue;
 
-                        var watcher = new RegistrySystemWatcher(registry, ar.ToString());
+                        var watcher = new RegistrySystemWatcher(registry, autorunType.ToString());
                         watcher.Error += Watcher_Error;
                         watcher.NewRegistryItem += Watcher_NewRegistryItem;
                         watcher.ChangeRegistryItem += WatcherOnChangeRegistryItem;
@@ -376,17 +376,17 @@ namespace StartupStar.Controller
                 }
             }
 
-            foreach (var ar in _policies)
+            foreach (var autorunType in _policies)
             {
                 try
                 {
-                    var key = AutostartEntry.RegistryPathOfItem(ar, true);
+                    var key = AutostartEntry.RegistryPathOfItem(autorunType, true);
 
-                    var registry = AutostartEntry.RootKeyOfItem(ar)
+                    var registry = AutostartEntry.RootKeyOfItem(autorunType)
                         .OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree);
                     if (registry == null) continue;
 
-                    var watcher = new RegistrySystemWatcher(registry, ar.ToString());
+                    var watcher = new RegistrySystemWatcher(registry, autorunType.ToString());
                     watcher.Error += Watcher_Error;
                     watcher.NewRegistryItem += Watcher_NewRegistryItem;
                     watcher.ChangeRegistryItem += WatcherOnChangeRegistryItem;
@@ -410,49 +410,49 @@ namespace StartupStar.Controller
             // no Name-and-ExePath match in the snapshot are treated as new.
             var entries = new List<IAutostartEntry>(AutostartLogic.GetStartupEntries());
             var userEntries = new List<ItemViewModel>();
-            var bfes = JSONHelper.ReadFromJsonFile<List<BackupAutostartEntry>>(StringConstants.FirewallLastEntriesFileName);
+            var snapshot = JSONHelper.ReadFromJsonFile<List<BackupAutostartEntry>>(StringConstants.FirewallLastEntriesFileName);
             // When no snapshot file exists, nothing is reported. This keeps a first run from
             // flagging every existing entry.
-            if (bfes != null)
+            if (snapshot != null)
             {
-                foreach (var bfe in bfes)
+                foreach (var snapshotEntry in snapshot)
                 {
                     try
                     {
-                        userEntries.Add(bfe.Entry);
+                        userEntries.Add(snapshotEntry.Entry);
                     }
                     catch (Exception e)
                     {
                         // If restoring the backed-up entry throws, a current entry with the same
                         // name stands in for it. Only when none exists is the entry logged as
                         // lost. The failed entry may be missing, so its name is read with care.
-                        if (entries.Any(x => x.Name.Equals(bfe?.Entry?.Name)))
+                        if (entries.Any(x => x.Name.Equals(snapshotEntry?.Entry?.Name)))
                         {
-                            userEntries.Add(new ItemViewModel(entries.First(x => x.Name.Equals(bfe?.Entry?.Name))));
+                            userEntries.Add(new ItemViewModel(entries.First(x => x.Name.Equals(snapshotEntry?.Entry?.Name))));
                         }
                         else
                         {
                             AbstractApplication.Log.Error(e.Message);
-                            AbstractApplication.Log.Warn("Was not able to restore backed up entry: " + bfe?.Entry?.Name);
+                            AbstractApplication.Log.Warn("Was not able to restore backed up entry: " + snapshotEntry?.Entry?.Name);
                         }
                     }
                 }
 
-                foreach (var aes in entries)
+                foreach (var entry in entries)
                 {
                     bool found = false;
-                    foreach (var ues in userEntries)
+                    foreach (var userEntry in userEntries)
                     {
                         // Both Name and Path must match exactly, so a renamed entry or a changed
                         // path counts as new.
-                        if (!aes.Name.Equals(ues.Name) || !aes.Path.Equals(ues.ExePath)) continue;
+                        if (!entry.Name.Equals(userEntry.Name) || !entry.Path.Equals(userEntry.ExePath)) continue;
                         found = true;
                         break;
                     }
 
                     if (!found)
                     {
-                        OnNewEntry(aes);
+                        OnNewEntry(entry);
                     }
                 }
             }
@@ -651,7 +651,7 @@ namespace StartupStar.Controller
         /// <param name="folder"></param>
         public static void AddSuspiciousFolder(string folder)
         {
-            lock (_susLock)
+            lock (_suspiciousFoldersLock)
             {
                 _suspiciousFolders = _suspiciousFolders ?? (JSONHelper.ReadFromJsonFile<List<string>>(StringConstants.FirewallSuspiciousFoldersFileName) ?? new List<string>());
 
@@ -669,7 +669,7 @@ namespace StartupStar.Controller
         /// <param name="folder"></param>
         public static void RemoveSuspiciousFolder(string folder)
         {
-            lock (_susLock)
+            lock (_suspiciousFoldersLock)
             {
                 _suspiciousFolders = _suspiciousFolders ?? (JSONHelper.ReadFromJsonFile<List<string>>(StringConstants.FirewallSuspiciousFoldersFileName) ?? new List<string>());
 
@@ -688,7 +688,7 @@ namespace StartupStar.Controller
         /// </summary>
         public static void ResetSuspiciousFolders()
         {
-            lock (_susLock)
+            lock (_suspiciousFoldersLock)
             {
                 // This lazy read is overwritten right away by the defaults below.
                 _suspiciousFolders = _suspiciousFolders ?? (JSONHelper.ReadFromJsonFile<List<string>>(StringConstants.FirewallSuspiciousFoldersFileName) ?? new List<string>());
@@ -783,11 +783,11 @@ namespace StartupStar.Controller
 
         private static bool IsFireWallSelfItem(IAutostartEntry entry)
         {
-            IAutostartEntry iae = GetFirewallEntry();
+            IAutostartEntry selfEntry = GetFirewallEntry();
 
             // The match is by containment, not equality. For example, an entry with an empty path
             // and an empty name counts as the application's own item.
-            return iae.Path.Contains(entry.Path) && iae.Name.Contains(entry.Name);
+            return selfEntry.Path.Contains(entry.Path) && selfEntry.Name.Contains(entry.Name);
         }
 
         private static bool IsIgnoreItem(IAutostartEntry entry)
@@ -900,13 +900,13 @@ namespace StartupStar.Controller
 
             try
             {
-                var lapath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                folders.Add(lapath);
+                var localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                folders.Add(localAppDataPath);
                 if (multipleUsers)
                 {
                     // Replace swaps every occurrence of the name, including any that appear
                     // outside the user segment of the path.
-                    folders.Add(lapath.Replace(defaultUserName, loggedInUserName));
+                    folders.Add(localAppDataPath.Replace(defaultUserName, loggedInUserName));
                 }
             }
             catch (Exception ex)
@@ -916,11 +916,11 @@ namespace StartupStar.Controller
 
             try
             {
-                var dlpath = KnownFolderHelper.GetPath(KnownFolder.Downloads);
-                folders.Add(dlpath);
+                var downloadsPath = KnownFolderHelper.GetPath(KnownFolder.Downloads);
+                folders.Add(downloadsPath);
                 if (multipleUsers)
                 {
-                    folders.Add(dlpath.Replace(defaultUserName, loggedInUserName));
+                    folders.Add(downloadsPath.Replace(defaultUserName, loggedInUserName));
                 }
             }
             catch (Exception ex)
@@ -930,11 +930,11 @@ namespace StartupStar.Controller
 
             try
             {
-                var dlpath = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
-                folders.Add(dlpath);
+                var recentPath = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
+                folders.Add(recentPath);
                 if (multipleUsers)
                 {
-                    folders.Add(dlpath.Replace(defaultUserName, loggedInUserName));
+                    folders.Add(recentPath.Replace(defaultUserName, loggedInUserName));
                 }
             }
             catch (Exception ex)

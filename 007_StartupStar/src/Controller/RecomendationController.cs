@@ -21,7 +21,7 @@ namespace StartupStar.Controller
     /// </summary>
     class RecomendationController
     {
-        static List<ProgramsResult> _recomendation = null;
+        static List<ProgramsResult> _recommendations = null;
         static List<MyProgram> _myPrograms = null;
         /// <summary>
         /// Guards the web calls, the lookups and the save of the reported list; readers block while
@@ -62,7 +62,7 @@ namespace StartupStar.Controller
                             getRequest.Method = "GET";
                             var getResponse = getRequest.GetResponse();
                             var getWebStream = new StreamReader(getResponse.GetResponseStream());
-                            _recomendation = StartupStar.Helper.JSONHelper.ReadFromJsonString<List<ProgramsResult>>(getWebStream.ReadToEnd());
+                            _recommendations = StartupStar.Helper.JSONHelper.ReadFromJsonString<List<ProgramsResult>>(getWebStream.ReadToEnd());
                             getResponse.Close();
                             getWebStream.Close();
                         }
@@ -76,10 +76,10 @@ namespace StartupStar.Controller
 
                 // An empty or failed download falls back to the cached file; a non-empty download
                 // replaces it.
-                _recomendation = _recomendation != null && _recomendation.Count > 0 ? _recomendation : StartupStar.Helper.JSONHelper.ReadFromJsonFile<List<ProgramsResult>>("_recomendation.json");
+                _recommendations = _recommendations != null && _recommendations.Count > 0 ? _recommendations : StartupStar.Helper.JSONHelper.ReadFromJsonFile<List<ProgramsResult>>("_recommendations.json");
                 // After this line the list is never null, so the lookups below see an empty list
                 // rather than null.
-                _recomendation = _recomendation != null ? _recomendation : new List<ProgramsResult>();  
+                _recommendations = _recommendations != null ? _recommendations : new List<ProgramsResult>();  
                 SaveRecomedations();
 
             });
@@ -187,13 +187,13 @@ namespace StartupStar.Controller
         /// Matches name and process name ignoring case and surrounding spaces, returning the first
         /// hit; a null argument or field throws.
         /// </summary>
-        public static string GetRecomandation(string name, string prozessname)
+        public static string GetRecommendation(string name, string prozessname)
         {
             lock (Lock)
             {
-                if (_recomendation != null)
+                if (_recommendations != null)
                 {
-                    foreach (ProgramsResult programsResult in _recomendation)
+                    foreach (ProgramsResult programsResult in _recommendations)
                     {
                         if (programsResult.name.ToLower().Trim().Equals(name.ToLower().Trim()) && programsResult.processName.ToLower().Trim().Equals(prozessname.ToLower().Trim()))
                         {
@@ -210,17 +210,17 @@ namespace StartupStar.Controller
         }
 
         /// <summary>
-        /// Same matching as GetRecomandation; returns the German display name.
+        /// Same matching as GetRecommendation; returns the German display name.
         /// </summary>
         public static string GetDisplayNameDe(string name, string prozessname)
         {
 
             lock (Lock)
             {
-                if (_recomendation == null)
+                if (_recommendations == null)
                     return "";
 
-                foreach (ProgramsResult programsResult in _recomendation)
+                foreach (ProgramsResult programsResult in _recommendations)
                 {
                     if (programsResult.name.ToLower().Trim().Equals(name.ToLower().Trim()) && programsResult.processName.ToLower().Trim().Equals(prozessname.ToLower().Trim()))
                     {
@@ -234,17 +234,17 @@ namespace StartupStar.Controller
         }
 
         /// <summary>
-        /// Same matching as GetRecomandation; returns the English display name.
+        /// Same matching as GetRecommendation; returns the English display name.
         /// </summary>
         public static string GetDisplayNameEn(string name, string prozessname)
         {
 
             lock (Lock)
             {
-                if (_recomendation == null)
+                if (_recommendations == null)
                     return "";
 
-                foreach (ProgramsResult programsResult in _recomendation)
+                foreach (ProgramsResult programsResult in _recommendations)
                 {
                     if (programsResult.name.ToLower().Trim().Equals(name.ToLower().Trim()) && programsResult.processName.ToLower().Trim().Equals(prozessname.ToLower().Trim()))
                     {
@@ -270,7 +270,7 @@ namespace StartupStar.Controller
         /// </summary>
         private static void SaveRecomedations()
         {
-            StartupStar.Helper.JSONHelper.WriteToJsonFile("_recomendation.json", _recomendation);
+            StartupStar.Helper.JSONHelper.WriteToJsonFile("_recommendations.json", _recommendations);
         }
 
     }

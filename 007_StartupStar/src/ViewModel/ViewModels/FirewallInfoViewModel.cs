@@ -163,7 +163,7 @@ namespace StartupStar.ViewModel.ViewModels
         }
         #endregion
 
-        #region privateProperties
+        #region Private Properties
 
 
         private long _activeSince;
@@ -175,7 +175,7 @@ namespace StartupStar.ViewModel.ViewModels
 
         #endregion
 
-        #region privateMethodes
+        #region Private Methods
 
         private void LanguageChanged(LanguageMeta newLanguage)
         {

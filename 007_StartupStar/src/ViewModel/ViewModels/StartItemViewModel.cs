@@ -45,7 +45,7 @@ namespace StartupStar.ViewModel.ViewModels
                     // FileInfo throws on illegal path characters or a null path. The catch turns
                     // any such failure into an empty recommendation, so the binding never faults.
                     FileInfo file = new FileInfo(AutostartEntry.Path.Replace("\"", ""));
-                    return RecomendationController.GetRecomandation(AutostartEntry.Name, file.Name + " " + AutostartEntry.Arguments);
+                    return RecomendationController.GetRecommendation(AutostartEntry.Name, file.Name + " " + AutostartEntry.Arguments);
                 }
                 catch
                 {
@@ -465,61 +465,61 @@ namespace StartupStar.ViewModel.ViewModels
                 this.SetProperty(ref _name, value);
             }
         }
-        private bool _mouseisOverActivate;
+        private bool _mouseIsOverActivate;
         public bool MouseIsOverActivate
         {
             get
             {
-                return _mouseisOverActivate;
+                return _mouseIsOverActivate;
             }
             set
             {
-                if (SetProperty(ref _mouseisOverActivate, value))
+                if (SetProperty(ref _mouseIsOverActivate, value))
                 {
                     InvokePropertyChanged(nameof(ActiveBrush));
                 }
             }
         }
-        private bool _mouseisOverDeactivate;
+        private bool _mouseIsOverDeactivate;
         public bool MouseIsOverDeactivate
         {
             get
             {
-                return _mouseisOverDeactivate;
+                return _mouseIsOverDeactivate;
             }
             set
             {
-                if (SetProperty(ref _mouseisOverDeactivate, value))
+                if (SetProperty(ref _mouseIsOverDeactivate, value))
                 {
                     InvokePropertyChanged(nameof(DeactivatedBrush));
                 }
             }
         }
-        private bool _mouseisOverDelayed;
+        private bool _mouseIsOverDelayed;
         public bool MouseisOverDelayed
         {
             get
             {
-                return _mouseisOverDelayed;
+                return _mouseIsOverDelayed;
             }
             set
             {
-                if (SetProperty(ref _mouseisOverDelayed, value))
+                if (SetProperty(ref _mouseIsOverDelayed, value))
                 {
                     InvokePropertyChanged(nameof(DelayedBrush));
                 }
             }
         }
-        private bool _mouseisOverBlock;
+        private bool _mouseIsOverBlock;
         public bool MouseIsOverBlock
         {
             get
             {
-                return _mouseisOverBlock;
+                return _mouseIsOverBlock;
             }
             set
             {
-                if (SetProperty(ref _mouseisOverBlock, value))
+                if (SetProperty(ref _mouseIsOverBlock, value))
                 {
                     InvokePropertyChanged(nameof(BlockedBrush));
                 }
@@ -994,7 +994,7 @@ namespace StartupStar.ViewModel.ViewModels
 
             // Set to false when the delay dialog is cancelled or the delay is not positive, so the
             // displayed status stays unchanged.
-            bool flag = true;
+            bool statusChanged = true;
 
             if (AutostartEntry.Status == status)
             {
@@ -1053,12 +1053,12 @@ namespace StartupStar.ViewModel.ViewModels
                     }
                     else
                     {
-                        flag = false;
+                        statusChanged = false;
                     }
                 }
                 else
                 {
-                    flag = false;
+                    statusChanged = false;
                 }
             }
 
@@ -1068,7 +1068,7 @@ namespace StartupStar.ViewModel.ViewModels
             if (CbButton?.ContextMenu != null)
                 CbButton.ContextMenu.IsOpen = false;
 
-            if (flag)
+            if (statusChanged)
                 Status = status;
         }
         #endregion Private Methods

@@ -32,8 +32,8 @@ namespace StartupStar.ViewModel.ViewModels.HelperViewModels.Firewall
             UserControl = _firewallItemFoundView;
             // A suspicious-folder start gets its own title; every other trigger shares the generic
             // title.
-            string titel = AbstractApplication.Language.GetTranslation(startedFromSuspiciousFolder ? "StartupStar.Firewall.ShowNotificationSuspicious.Notification.Title" : "StartupStar.Firewall.WasTriggered");
-            _firewallItemFoundView.Title.Content = titel;
+            string title = AbstractApplication.Language.GetTranslation(startedFromSuspiciousFolder ? "StartupStar.Firewall.ShowNotificationSuspicious.Notification.Title" : "StartupStar.Firewall.WasTriggered");
+            _firewallItemFoundView.Title.Content = title;
             _firewallItemFoundView.TxtName.Text = _entry.Name;
             _firewallItemFoundView.TxtPath.Text = _entry.Path;
             _firewallItemFoundView.TxtAppName.Text = AbstractApplication.AppInformation.AppName;
